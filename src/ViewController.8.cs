@@ -219,7 +219,7 @@ namespace MacMBoxExport
             try
             {
                 // Failing to open the purchase link is only logged, and the user sees no alert.
-                System.Diagnostics.Process.Start(Constants.BUYURL);
+                System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(Constants.BUYURL) { UseShellExecute = true });
             }
             catch (Exception ev)
             {
@@ -500,7 +500,7 @@ namespace MacMBoxExport
             try
             {
                 // As with Buy, a failure to open the help link is only logged.
-                System.Diagnostics.Process.Start(Constants.HELPURL);
+                System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(Constants.HELPURL) { UseShellExecute = true });
             }
             catch (Exception ev)
             {

@@ -351,8 +351,8 @@ namespace MacMBoxExport
                     // Report" afterwards.
                     if(this.StopButton.Title == "Show Report")
                     {
-                        // The report is opened from a fixed path under the user's Desktop.
-                        System.Diagnostics.Process.Start(Environment.GetFolderPath(Environment.SpecialFolder.Desktop) + "/TalsaTix/OSTConverter/SavingLog.txt");
+                        // The report is the SavingLog.txt that Log.WriteLog writes under the user's Desktop.
+                        System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(Environment.GetFolderPath(Environment.SpecialFolder.Desktop) + "/TalsaTix/" + Constants.PRODUCTNAMEDIR + "/SavingLog.txt") { UseShellExecute = true });
                     }
                 }
             }
@@ -369,7 +369,7 @@ namespace MacMBoxExport
         {
             try
             {
-                System.Diagnostics.Process.Start(Constants.SUPPORTURL);
+                System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo(Constants.SUPPORTURL) { UseShellExecute = true });
             }
             catch (Exception e)
             {
