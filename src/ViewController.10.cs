@@ -123,10 +123,11 @@ namespace MacMBoxExport
 				Tab4Table.Delegate = new Tab4TableDelegate(Tab4DataSourceObj);
 				nodeTree.Name = "Files";
 
-				CONFIGFILEPATH = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData) + "/" + Constants.PRODUCTNAMEDIR;
+				CONFIGFILEPATH = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData, Environment.SpecialFolderOption.DoNotVerify) + "/" + Constants.PRODUCTNAMEDIR;
 				CONFIGFILENAMEWITHPATH = CONFIGFILEPATH + "/" + Constants.CONFIGFILE;
-				// The logs are written here; Log does not create the folder itself.
-				Directory.CreateDirectory(Environment.GetFolderPath(Environment.SpecialFolder.Desktop) + "/TalsaTix/" + Constants.PRODUCTNAMEDIR);
+				// The logs are written here; Log does not create the folder itself. DoNotVerify: on
+				// Linux a missing folder gives "" (the file-system root) instead of its path.
+				Directory.CreateDirectory(Environment.GetFolderPath(Environment.SpecialFolder.Desktop, Environment.SpecialFolderOption.DoNotVerify) + "/TalsaTix/" + Constants.PRODUCTNAMEDIR);
 			}
 			catch (Exception ex)
 			{
@@ -372,7 +373,14 @@ namespace MacMBoxExport
 		public void Tab4FileStatusUpdate()
 		{
 			Tab4FileCountStatusText.StringValue = Tab4FilesCountStatusUpdateStr ?? "";
-			Tab4StatusText.StringValue = Tab4FileStatusUpdateStr ?? "";
+			Tab4StatusText.StringValue = SourcePath(Tab4FileStatusUpdateStr ?? "");
+		}
+
+		// The workers read the PSTs the scan made from the mbox files; the user is shown the mbox.
+		string SourcePath(string strPstPath)
+		{
+			string strMbox;
+			return scanPstSources.TryGetValue(strPstPath, out strMbox) ? strMbox : strPstPath;
 		}
 
 		public void Tab4FolderStatusUpdate()
@@ -399,7 +407,7 @@ namespace MacMBoxExport
 				rows.Clear();
 				for (int i = 0; i < ExportedStatusList.Count; i++)
 				{
-					string strFile = i < inputOSTFilesList.Count ? Path.GetFileName(inputOSTFilesList[i].Substring(1)) : "";
+					string strFile = i < inputOSTFilesList.Count ? Path.GetFileName(SourcePath(inputOSTFilesList[i].Substring(1))) : "";
 					rows.Add(new Tab4Table(strFile, CountAt(TotEmailCountList, i), CountAt(TotContactCountList, i), CountAt(TotCalendarCountList, i), CountAt(TotOtherCountList, i), ExportedStatusList[i]));
 				}
 				Tab4Table.ReloadData();
