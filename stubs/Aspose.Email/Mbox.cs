@@ -121,9 +121,13 @@ namespace Aspose.Email.Storage.Mbox
 			stream.Write(System.Text.Encoding.ASCII.GetBytes(data.Length > 0 && data[^1] == '\n' ? "\n" : "\n\n"));
 		}
 
+		// The callers may close the FileStream they handed over before disposing the writer.
 		public void Dispose()
 		{
-			stream.Flush();
+			if (stream.CanWrite)
+			{
+				stream.Flush();
+			}
 			stream.Dispose();
 		}
 	}
