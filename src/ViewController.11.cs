@@ -516,7 +516,8 @@ namespace MacMBoxExport
 			}
 		}
 
-		// Creates every missing level of path (levels split on the server's delimiter).
+		// Creates every missing level of path (levels split on the server's delimiter, spaces made
+		// "_" as ReadFolderStructure makes them) and hands back the name created.
 		int CreateIMAPFolder(ref string path, Aspose.Email.Clients.Imap.ImapClient client)
 		{
 			try
@@ -529,7 +530,7 @@ namespace MacMBoxExport
 				string current = "";
 				foreach (string level in path.Split(new string[] { delim }, StringSplitOptions.RemoveEmptyEntries))
 				{
-					current = current.Length == 0 ? level : current + delim + level;
+					current = current.Length == 0 ? level.Replace(" ", "_") : current + delim + level.Replace(" ", "_");
 					if (!client.ExistFolder(current))
 					{
 						client.CreateFolder(current);
@@ -550,7 +551,7 @@ namespace MacMBoxExport
 		}
 
 		// The same with MailKit, under the first personal namespace; folderMK becomes the last
-		// level (appends go there).
+		// level (appends go there) and path its full name.
 		int CreateMKIMAPFolder(ref string path, MailKit.Net.Imap.ImapClient client)
 		{
 			try
@@ -567,8 +568,9 @@ namespace MacMBoxExport
 				{
 					return 1;
 				}
-				foreach (string level in levels)
+				foreach (string raw in levels)
 				{
+					string level = raw.Replace(" ", "_");
 					IMailFolder sub = folder.GetSubfolders(false).FirstOrDefault(f => f.Name == level || (f.Name.ToUpperInvariant() == "INBOX" && level.ToUpperInvariant() == "INBOX"));
 					if (sub == null)
 					{
@@ -577,6 +579,7 @@ namespace MacMBoxExport
 					folder = sub;
 				}
 				folderMK = folder;
+				path = folder.FullName;
 				return 0;
 			}
 			catch (Exception ex)

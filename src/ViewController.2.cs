@@ -1602,10 +1602,10 @@ namespace MacMBoxExport
                                     string destFolderPath = "";
 
 
-                                    // OLM output is staged in a "Local/com.microsoft.__Messages"
-                                    // tree first and packed after the loop. A suffix _1, _2 keeps
-                                    // same-named sources apart.
-                                    destFolderPath = destFolderPathOst + "/Local/com.microsoft.__Messages" + "/" + fileNameWoExt;
+                                    // OLM output is staged in the run folder's "Local/com.microsoft.__Messages"
+                                    // tree (a source found in a sub-folder under its relative path) and
+                                    // packed after the loop. A suffix _1, _2 keeps same-named sources apart.
+                                    destFolderPath = strDestFilePath + "/Local/com.microsoft.__Messages" + destFolderPathOst.Substring(strDestFilePath.Length) + "/" + fileNameWoExt;
                                     int i = 1;
                                     string destFolderPath1;
 

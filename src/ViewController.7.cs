@@ -50,10 +50,10 @@ namespace MacMBoxExport
 						{ 
 							using (BinaryWriter bw = new BinaryWriter(fs1))
 							{
-								// The root element carries the count in iTotContactConverted, so
-								// that count must be final before this method runs. The source
-								// bytes are copied after it unchanged, with no re-encoding.
-								string newline = "<contacts xml:space=\"preserve\" elementCount=\"" + iTotContactConverted + "\"" + ">";
+								// The root element carries the run's contact count (the sum over
+								// the sources). The source bytes are copied after it unchanged,
+								// with no re-encoding.
+								string newline = "<contacts xml:space=\"preserve\" elementCount=\"" + System.Linq.Enumerable.Sum(TotContactCountList) + "\"" + ">";
 								bw.Write(System.Text.Encoding.UTF8.GetBytes(newline));
 								// Copies until Read returns 0. Only the first `read` bytes are
 								// written, so a short last block adds no stale bytes from the

@@ -1,0 +1,76 @@
+using MimeKit;
+using Xunit;
+
+namespace MacMBoxExport.Tests
+{
+	// Upload to Outlook.com and Office 365 (EWS) of the ticked folders of two mbox files; the mailbox
+	// is the EWS stand-in's local store (MACMBOX_EWS_STORE).
+	public class ExchangeTests
+	{
+		const string Address = "me@outlook.com", Password = "s3cret";
+		static readonly MimeMessage[] Mails = TestMail.Three();
+		static readonly MimeMessage Beta = TestMail.Plain("Beta note");
+		readonly string home = AppDriver.NewTempFolder("ews");
+
+		// Each message lands as an .eml in <dated root>/<file>/Root/<folder>, or with the default
+		// folders option in a folder named only after the source folder.
+		[Theory]
+		[InlineData(false)]
+		[InlineData(true)]
+		public void OutlookCom_UploadsTheTickedFoldersIntoTheMailbox(bool defaultFolders)
+		{
+			using (var store = new EwsStore((Address, Password)))
+			{
+				string output = Run(store, "Outlook.com", Password, defaultFolders, "wait StopButton Show Report");
+				Assert.Contains("ALERT: Conversion completed successfully", output);
+				var got = store.Messages(Address).Select(m => m.Folder.Replace('\\', '/') + ": " + MimeMessage.Load(m.File).Subject).Order().ToList();
+				string prefix = defaultFolders ? "" : got[0].Substring(0, got[0].IndexOf("a/Root/"));
+				Assert.StartsWith(defaultFolders ? "" : "TalsaTix_", prefix);
+				string a = defaultFolders ? "a.mbox" : prefix + "a/Root/a.mbox", b = defaultFolders ? "b.mbox" : prefix + "b/Root/b.mbox";
+				var expected = Mails.Select(m => a + ": " + m.Subject).Append(b + ": " + Beta.Subject).Order();
+				Assert.Equal(expected, got);
+			}
+		}
+
+		// A refused sign-in (wrong password; Office 365's interactive sign-in, which cannot complete
+		// here) alerts and returns to Tab31; an empty password is refused before the export starts.
+		[Theory]
+		[InlineData("Outlook.com", "wrong", "ALERT: Connection failed |", "401")]
+		[InlineData("Outlook.com", null, "ALERT: Details Missing | You have not entered Outlook.com email password.", null)]
+		[InlineData("Office 365", Password, "ALERT: Connection failed |", "MSAL")]
+		public void FailedSignIn_AlertsAndReturnsToTab31(string type, string password, string alert, string logged)
+		{
+			using (var store = new EwsStore((Address, Password)))
+			{
+				string output = Run(store, type, password, false, "wait TabView Tab31", "show");
+				Assert.Contains(alert, output);
+				Assert.StartsWith(" \"" + Constants.PRODUCTNAMEDEMO + "\"\ntab: Tab31\n", output.Split("show: window").Last());
+				Assert.Empty(store.Messages(Address));
+				if (logged != null)
+				{
+					Assert.Contains(logged, File.ReadAllText(Path.Combine(home, "Desktop", "TalsaTix", Constants.PRODUCTNAMEDIR, Constants.PRODUCTNAMEDIR + "ErrorLog.txt")));
+				}
+			}
+		}
+
+		// Scans a.mbox (three mails) and b.mbox (one), ticks each file's folder, chooses the type and
+		// account on Tab3 (with or without the default folders), and clicks Export on Tab31.
+		string Run(EwsStore store, string type, string password, bool defaultFolders, params string[] end)
+		{
+			string a = TestMail.WriteMbox(Path.Combine(home, "in", "a.mbox"), Mails);
+			string b = TestMail.WriteMbox(Path.Combine(home, "in", "b.mbox"), Beta);
+			var commands = new List<string> { "click Tab1AddFiles", a, b, "", "click NextButton", "wait Tab2WaitMessage2 File(s) scanning is completed",
+				"click Tab2OutlineView 3", "click Tab2OutlineView 6", "click NextButton", "pick PopupExportType " + type, "type Tab3Box4EditEmail " + Address };
+			if (password != null)
+			{
+				commands.Add("type Tab3Box4EditPassword " + password);
+			}
+			if (defaultFolders)
+			{
+				commands.Add("click Tab3DefaultFolder");
+			}
+			commands.AddRange(new[] { "click NextButton", "click NextButton" });
+			return AppDriver.Run(home, commands.Concat(end), store.Environment);
+		}
+	}
+}

@@ -1,0 +1,190 @@
+using System.IO.Compression;
+using System.Xml.Linq;
+using Aspose.Email.Storage.Pst;
+using MimeKit;
+using Xunit;
+
+namespace MacMBoxExport.Tests
+{
+	// Export to the mailbox types (PST, MBOX, Thunderbird, OLM) of two sources ticked whole on Tab2:
+	// first.mbox, added as a file (three mails and two vCards), and second.mbox, found in the
+	// sub-folder "sub" of an added folder (two mails). Each output is read back with a reader of its format.
+	public class MailboxExportTests
+	{
+		static readonly MimeMessage[] FirstMails = TestMail.Three();
+		static readonly MimeMessage[] Contacts = { TestMail.VCard("Jane Roe", "jane@roe.example", "555-0101"), TestMail.VCard("John Doe", "john@doe.example", "555-0202") };
+		static readonly MimeMessage[] SecondMails = { TestMail.Plain("Fourth plain", "dave@example.com"), TestMail.Html("Fifth html") };
+
+		readonly string home = AppDriver.NewTempFolder("mboxexport");
+
+		// One PST for the run (a folder per source: <relative dir>/<file name>, then the source's
+		// folders), or one PST a source beside where its output would go.
+		[Theory]
+		[InlineData(false)]
+		[InlineData(true)]
+		public void PstHoldsTheFoldersAndMessagesOfEachSource(bool onePerSource)
+		{
+			string run = Export("PST", onePerSource ? new[] { "click CheckPST1" } : new string[0]);
+			var folders = new SortedDictionary<string, string>();
+			foreach (string pst in Directory.GetFiles(run, "*.pst", SearchOption.AllDirectories))
+			{
+				using (PersonalStorage store = PersonalStorage.FromFile(pst, false))
+				{
+					ReadFolders(store, store.RootFolder, Path.GetRelativePath(run, pst), folders);
+				}
+			}
+			string pst1 = Path.GetFileName(Directory.GetFiles(run, "*.pst").Single()) + "/";
+			string first = onePerSource ? "first.pst/" : pst1 + "first.mbox/";
+			string second = onePerSource ? "sub/second.pst/" : pst1 + "sub/second.mbox/";
+			var expected = new SortedDictionary<string, string>
+			{
+				[first + "Root/first.mbox"] = "IPF.Note: " + Subjects(FirstMails),
+				[first + "Root/Contacts"] = "IPF.Contact: " + Subjects(Contacts),
+				[second + "Root/second.mbox"] = "IPF.Note: " + Subjects(SecondMails),
+			};
+			Assert.Equal(expected, folders);
+		}
+
+		// One .mbox for each selected folder that has items, in <source>/Root/<folder>/.
+		[Fact]
+		public void MboxWritesAnMboxForEachFolderWithItems()
+		{
+			string run = Export("MBOX");
+			Assert.Equal(new[] { "first.mbox/Root/first.mbox/first.mbox.mbox", "sub/second.mbox/Root/second.mbox/second.mbox.mbox" },
+				Directory.GetFiles(run, "*", SearchOption.AllDirectories).Select(f => Path.GetRelativePath(run, f)).OrderBy(f => f));
+			AssertSame(FirstMails, ReadMbox(Path.Combine(run, "first.mbox/Root/first.mbox/first.mbox.mbox")));
+			AssertSame(SecondMails, ReadMbox(Path.Combine(run, "sub/second.mbox/Root/second.mbox/second.mbox.mbox")));
+		}
+
+		// Thunderbird: the default profile's Local Folders get the TalsaTix_<date> mbox and its .sbd
+		// tree, an (empty) mbox and a .sbd folder for each level, the mails in the deepest mbox files.
+		[Fact]
+		public void ThunderbirdWritesAnSbdTreeIntoTheDefaultProfile()
+		{
+			string tb = Path.Combine(home, ".thunderbird");
+			string local = Path.Combine(tb, "xyz.default", "Mail", "Local Folders");
+			Directory.CreateDirectory(local);
+			Directory.CreateDirectory(Path.Combine(tb, "abc.other", "Mail", "Local Folders"));
+			File.WriteAllText(Path.Combine(tb, "profiles.ini"), "[General]\nStartWithLastProfile=1\n\n[Profile1]\nName=other\nIsRelative=1\nPath=abc.other\n\n" +
+				"[Profile0]\nName=default\nIsRelative=1\nPath=xyz.default\nDefault=1\n");
+			Export("Thunderbird");
+			string top = Path.GetFileName(Assert.Single(Directory.GetFiles(local)));
+			Assert.StartsWith("TalsaTix_", top);
+			string[] files = { "", ".sbd/first.mbox", ".sbd/first.mbox.sbd/Root", ".sbd/first.mbox.sbd/Root.sbd/first.mbox",
+				".sbd/sub", ".sbd/sub.sbd/second.mbox", ".sbd/sub.sbd/second.mbox.sbd/Root", ".sbd/sub.sbd/second.mbox.sbd/Root.sbd/second.mbox" };
+			Assert.Equal(files.Select(f => top + f).OrderBy(f => f), Directory.GetFiles(local, "*", SearchOption.AllDirectories).Select(f => Path.GetRelativePath(local, f)).OrderBy(f => f));
+			AssertSame(FirstMails, ReadMbox(Path.Combine(local, top + files[3])));
+			AssertSame(SecondMails, ReadMbox(Path.Combine(local, top + files[7])));
+		}
+
+		[Fact]
+		public void ThunderbirdWithoutAProfileShowsTheHelp()
+		{
+			string output = Run("pick PopupExportType Thunderbird", "show");
+			Assert.Contains("ALERT: " + Constants.TAB3_TB_HELP_TEXT + " | ", output);
+			Assert.Contains("DestPathField: field \"\"", output);
+			Assert.Contains("Tab3Box2THelp: button", output);
+		}
+
+		// OLM: a ZIP whose Local/com.microsoft.__Messages tree holds a message XML a mail and whose
+		// Local/Address Book/Contacts.xml holds the contacts; the staging folder is removed.
+		[Fact]
+		public void OlmIsAZipOfTheMessagesAndTheContacts()
+		{
+			string run = Export("OLM");
+			string olm = Assert.Single(Directory.GetFiles(run, "*", SearchOption.AllDirectories));
+			Assert.Matches(@"^Outlook for Mac Archive_\d\d-\d\d-\d{4} \d\d-\d\d\.olm$", Path.GetFileName(olm));
+			using (ZipArchive zip = ZipFile.OpenRead(olm))
+			{
+				var mails = zip.Entries.Where(e => e.Name.StartsWith("message_")).ToDictionary(e => e.FullName, e => XDocument.Load(e.Open()).Root.Element("email"));
+				Assert.All(mails.Keys, k => Assert.StartsWith("Local/com.microsoft.__Messages/", k));
+				MimeMessage[] all = FirstMails.Concat(SecondMails).ToArray();
+				Assert.Equal(all.Select(m => m.Subject).OrderBy(s => s), mails.Values.Select(m => (string)m.Element("OPFMessageCopySubject")).OrderBy(s => s));
+				foreach (MimeMessage m in all)
+				{
+					XElement x = mails.Values.Single(e => (string)e.Element("OPFMessageCopySubject") == m.Subject);
+					Assert.Contains(m.TextBody?.Trim() ?? "Html body of <b>", (string)x.Element(m.TextBody != null ? "OPFMessageCopyBody" : "OPFMessageCopyHTMLBody"));
+				}
+				XElement contacts = XDocument.Load(zip.GetEntry("Local/Address Book/Contacts.xml").Open()).Root;
+				Assert.Equal("2", (string)contacts.Attribute("elementCount"));
+				Assert.Equal(new[] { "Jane Roe jane@roe.example 555-0101", "John Doe john@doe.example 555-0202" }, contacts.Elements("contact").Select(c =>
+					c.Element("OPFContactCopyFirstName").Value + " " + c.Element("OPFContactCopyLastName").Value + " " +
+					c.Descendants("contactEmailAddress").First().Attribute("OPFContactEmailAddressAddress").Value + " " + c.Element("OPFContactCopyBusinessPhone").Value));
+			}
+		}
+
+		// Scans the two sources, ticks everything, picks the type (then the options) and, but for
+		// Thunderbird, browses to <home>/out; returns the run's dated folder.
+		string Export(string type, params string[] options)
+		{
+			var commands = new List<string> { "pick PopupExportType " + type };
+			commands.AddRange(options);
+			if (type != "Thunderbird")
+			{
+				commands.AddRange(new[] { "click Tab3Box2DestBrowseButton", Path.Combine(home, "out"), "" });
+			}
+			commands.AddRange(new[] { "click NextButton", "click NextButton", "wait StopButton Show Report", "show" });
+			Directory.CreateDirectory(Path.Combine(home, "out"));
+			string output = Run(commands.ToArray());
+			Assert.Contains("ALERT: Conversion completed successfully", output);
+			Assert.Contains("Tab4Table[0]: \"first.mbox\" | \"3\" | \"" + (type == "PST" || type == "OLM" ? 2 : 0) + "\" | \"0\" | \"0\" | \"Complete\"", output);
+			Assert.Contains("Tab4Table[1]: \"second.mbox\" | \"2\" | \"0\" | \"0\" | \"0\" | \"Complete\"", output);
+			return type == "Thunderbird" ? null : Assert.Single(Directory.GetDirectories(Path.Combine(home, "out")));
+		}
+
+		string Run(params string[] then)
+		{
+			string first = TestMail.WriteMbox(Path.Combine(home, "in", "first.mbox"), FirstMails.Concat(Contacts).ToArray());
+			TestMail.WriteMbox(Path.Combine(home, "in", "folder", "sub", "second.mbox"), SecondMails);
+			var commands = new List<string> { "click Tab1AddFiles", first, "", "click Tab1AddFolder", Path.Combine(home, "in", "folder"), "",
+				"click NextButton", "wait Tab2WaitMessage2 File(s) scanning is completed", "click Tab2OutlineView 0", "click NextButton" };
+			return AppDriver.Run(home, commands.Concat(then));
+		}
+
+		// Each folder that holds items, by path in the PST (after its file's path), as "<class>: <subjects>".
+		static void ReadFolders(PersonalStorage store, FolderInfo folder, string path, IDictionary<string, string> folders)
+		{
+			if (folder.ContentCount > 0)
+			{
+				folders[path] = folder.ContainerClass + ": " + string.Join(" | ", folder.GetContents(0, folder.ContentCount).Select(m => store.ExtractMessage(m).Subject));
+			}
+			foreach (FolderInfo sub in folder.GetSubFolders())
+			{
+				ReadFolders(store, sub, path + "/" + sub.DisplayName, folders);
+			}
+		}
+
+		static string Subjects(IEnumerable<MimeMessage> messages)
+		{
+			return string.Join(" | ", messages.Select(m => m.Subject));
+		}
+
+		static List<MimeMessage> ReadMbox(string path)
+		{
+			var list = new List<MimeMessage>();
+			using (FileStream stream = File.OpenRead(path))
+			{
+				var parser = new MimeParser(stream, MimeFormat.Mbox);
+				while (!parser.IsEndOfStream)
+				{
+					list.Add(parser.ParseMessage());
+				}
+			}
+			return list;
+		}
+
+		static void AssertSame(MimeMessage[] expected, List<MimeMessage> actual)
+		{
+			Assert.Equal(expected.Length, actual.Count);
+			for (int i = 0; i < expected.Length; i++)
+			{
+				Assert.Equal(expected[i].Subject, actual[i].Subject);
+				Assert.Equal(expected[i].From.ToString(), actual[i].From.ToString());
+				Assert.Equal(expected[i].Date, actual[i].Date);
+				Assert.Equal(expected[i].TextBody, actual[i].TextBody);
+				Assert.Equal(expected[i].HtmlBody, actual[i].HtmlBody);
+				Assert.Equal(expected[i].Attachments.Select(a => a.ContentDisposition.FileName), actual[i].Attachments.Select(a => a.ContentDisposition.FileName));
+			}
+		}
+	}
+}
