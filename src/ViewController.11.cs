@@ -339,6 +339,10 @@ namespace MacMBoxExport
 			}
 			ExcludeFolderList.Clear();
 			RebuildScanPsts();
+			// The selection again from the tree: an earlier export may have dropped empty folders.
+			inputListFin.Clear();
+			inputListFinCount.Clear();
+			GetSelectedItems(nodeTree);
 			if (Tab31Check1.State != NSCellStateValue.On)
 			{
 				return true;

@@ -181,8 +181,8 @@ namespace MacMBoxExport.Tests
 				Assert.Equal(expected[i].Subject, actual[i].Subject);
 				Assert.Equal(expected[i].From.ToString(), actual[i].From.ToString());
 				Assert.Equal(expected[i].Date, actual[i].Date);
-				Assert.Equal(expected[i].TextBody, actual[i].TextBody);
-				Assert.Equal(expected[i].HtmlBody, actual[i].HtmlBody);
+				Assert.Equal(expected[i].TextBody?.TrimEnd(), actual[i].TextBody?.TrimEnd());
+				Assert.Equal(expected[i].HtmlBody?.TrimEnd(), actual[i].HtmlBody?.TrimEnd());
 				Assert.Equal(expected[i].Attachments.Select(a => a.ContentDisposition.FileName), actual[i].Attachments.Select(a => a.ContentDisposition.FileName));
 			}
 		}

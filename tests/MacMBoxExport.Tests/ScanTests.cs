@@ -64,7 +64,7 @@ namespace MacMBoxExport.Tests
 		}
 
 		[Fact]
-		public void Scan_StopsOnTab2Stop()
+		public void Scan_StopsOnTab2Stop_EvenAtOnce()
 		{
 			string big = Path.Combine(home, "big.mbox");
 			var text = new StringBuilder();
@@ -74,11 +74,16 @@ namespace MacMBoxExport.Tests
 			}
 			File.WriteAllText(big, text.ToString());
 			string b = TestMail.WriteMbox(Path.Combine(home, "b.mbox"), TestMail.Plain("Hello B"));
-			string output = AppDriver.Run(home, "click Tab1AddFiles", big, b, "", "click NextButton", "wait Tab2WaitMessage " + big,
-				"click Tab2StopButton", "Ok", "wait Tab2WaitMessage2 File(s) scanning is stopped", "show");
+			// The first scan shows the busy cursor and the file it reads until it is stopped; after
+			// Back, a Stop at once stops the new scan too.
+			string[] stop = { "click Tab2StopButton", "Ok", "wait Tab2WaitMessage2 File(s) scanning is stopped", "show" };
+			string output = AppDriver.Run(home, new[] { "click Tab1AddFiles", big, b, "", "click NextButton", "wait Tab2WaitMessage " + big, "show" }
+				.Concat(stop).Concat(new[] { "click BackButton", "click NextButton" }).Concat(stop), null, TimeSpan.FromMinutes(2));
 			Assert.Contains("ALERT: Aborted | Are you sure, you want to stop ? [Ok, Cancel]", output);
-			Assert.Equal("0 off Files", Tree(output, 0));
-			Assert.Equal("button \"Next\" enabled", Shows(output)[0]["NextButton"]);
+			var shows = Shows(output);
+			Assert.Equal(("progress 0 running", "button \"Next\" disabled"), (shows[0]["Tab2WaitCursor"], shows[0]["NextButton"]));
+			Assert.Equal("0 off Files|0 off Files", Tree(output, 1) + "|" + Tree(output, 2));
+			Assert.Equal((false, "button \"Next\" enabled"), (shows[2].ContainsKey("Tab2WaitCursor"), shows[2]["NextButton"]));
 		}
 
 		// Ticking a.mbox ticks its folders, unticking clears them; with nothing ticked Next alerts;
