@@ -70,7 +70,9 @@ namespace MacMBoxExport.Tests
 			// Dovecot serves no mail as root, so a root run keeps the mail as nobody.
 			if (root)
 				Run("chown", "nobody:nogroup " + Path.Combine(Folder, "mail"));
-			File.WriteAllText(Path.Combine(Folder, "users"), User + ":{PLAIN}" + Password + "::::" + Folder + "::\n");
+			// Gmail and Yahoo log in as <name>@gmail.com / @yahoo.com; tests may keep apart in accounts of their own.
+			File.WriteAllText(Path.Combine(Folder, "users"), string.Concat(new[] { User, "tester@gmail.com", "tester@yahoo.com", "tree@example.com", "flat@example.com", "retry@example.com" }
+				.Select(u => u + ":{PLAIN}" + Password + "::::" + Folder + "::\n")));
 			conf = Path.Combine(Folder, "dovecot.conf");
 			File.WriteAllText(conf, $@"base_dir = {Folder}/run
 state_dir = {Folder}/state
@@ -144,28 +146,28 @@ service imap-login {{
 		}
 
 		// A logged-in MailKit client (STARTTLS on Port, trusting only this server's certificate).
-		public ImapClient Connect()
+		public ImapClient Connect(string user = null)
 		{
 			var client = new ImapClient();
 			client.ServerCertificateValidationCallback = (s, c, ch, e) => c.GetCertHashString() == thumbprint;
 			client.Connect(Host, Port, SecureSocketOptions.StartTls);
-			client.Authenticate(User, Password);
+			client.Authenticate(user ?? User, Password);
 			return client;
 		}
 
-		// Full names of all folders of the test user.
-		public List<string> Folders()
+		// Full names of all folders of the test user (or of another of the accounts).
+		public List<string> Folders(string user = null)
 		{
-			using var client = Connect();
+			using var client = Connect(user);
 			var all = client.GetFolders(client.PersonalNamespaces[0]);
 			client.Disconnect(true);
 			return all.Select(f => f.FullName).ToList();
 		}
 
 		// The messages of a folder (full name), in order.
-		public List<MimeMessage> Messages(string folder)
+		public List<MimeMessage> Messages(string folder, string user = null)
 		{
-			using var client = Connect();
+			using var client = Connect(user);
 			var f = client.GetFolder(folder);
 			f.Open(FolderAccess.ReadOnly);
 			var list = Enumerable.Range(0, f.Count).Select(i => f.GetMessage(i)).ToList();
