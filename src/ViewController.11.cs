@@ -42,7 +42,7 @@ namespace MacMBoxExport
 			bool stopped = false;
 			try
 			{
-				Tab2StopFlag = 0;
+				// Tab2StopFlag is reset by Back, not here: a Stop pressed before this thread runs counts.
 				foreach (string oldPst in scanPstSources.Keys)
 				{
 					try

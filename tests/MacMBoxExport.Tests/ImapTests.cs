@@ -73,18 +73,18 @@ namespace MacMBoxExport.Tests
 			Assert.DoesNotContain("Conversion completed", output);
 		}
 
-		// A folder the server refuses ("*" in its name): each append fails and asks Abort/Retry/Ignore;
+		// A folder the server refuses (at the top, as Tab3DefaultFolder puts it, a name may not begin
+		// with "~"): each append fails and asks Abort/Retry/Ignore;
 		// Retry makes a new client and tries again (TLS from the start, which this port does not
 		// speak), Ignore goes on with the next message. The other file is uploaded.
 		[Fact]
 		public void FailedAppendAsksToRetry()
 		{
-			second = "bad*.mbox";
-			string output = Upload("IMAP", "retry@example.com", server.Password, server.Host, server.Port.ToString(), false, "wait StopButton Show Report", "Retry", "Ignore", "Ignore", "show");
+			second = "~bad.mbox";
+			string output = Upload("IMAP", "retry@example.com", server.Password, server.Host, server.Port.ToString(), true, "wait StopButton Show Report", "Retry", "Ignore", "Ignore", "show");
 			Assert.Equal(3, output.Split("ALERT: Message Saving failed | ").Length - 1);
 			Assert.Contains("ALERT: Conversion completed successfully", output);
-			string top = Assert.Single(server.Folders("retry@example.com"), f => f.StartsWith("TalsaTix_") && !f.Contains('/'));
-			AssertSame(FirstMails, server.Messages(top + "/first.mbox/Root/first.mbox", "retry@example.com"));
+			AssertSame(FirstMails, server.Messages("first.mbox", "retry@example.com"));
 		}
 
 		[Fact]
@@ -112,7 +112,7 @@ namespace MacMBoxExport.Tests
 			}
 			commands.AddRange(new[] { "click NextButton", "click NextButton" });
 			commands.AddRange(then.Length > 0 ? then : new[] { "wait StopButton Show Report", "show" });
-			var o = AppDriver.Run(home, commands, server.Environment, TimeSpan.FromMinutes(2)); File.WriteAllText(home + "/out.txt", o); return o;
+			return AppDriver.Run(home, commands, server.Environment, TimeSpan.FromMinutes(2));
 		}
 
 		static void AssertCompleted(string output)
