@@ -74,9 +74,9 @@ namespace MacMBoxExport.Tests
 		}
 
 		// A folder the server refuses (at the top, as Tab3DefaultFolder puts it, a name may not begin
-		// with "~"): each append fails and asks Abort/Retry/Ignore;
-		// Retry makes a new client and tries again (TLS from the start, which this port does not
-		// speak), Ignore goes on with the next message. The other file is uploaded.
+		// with "~"): each append fails and asks Abort/Retry/Ignore; Retry makes a new client and tries
+		// again (TLS from the start, which this port does not speak), Ignore goes on with the next
+		// message. The other file is uploaded.
 		[Fact]
 		public void FailedAppendAsksToRetry()
 		{
@@ -87,12 +87,13 @@ namespace MacMBoxExport.Tests
 			AssertSame(FirstMails, server.Messages("first.mbox", "retry@example.com"));
 		}
 
+		// The IMAP fields are checked when Export is clicked: an empty host stops on Tab31.
 		[Fact]
 		public void ImapWithoutHostShowsItsAlert()
 		{
 			string output = Upload("IMAP", server.User, server.Password, "", server.Port.ToString(), false, "show");
 			Assert.Contains("ALERT: Details Missing | You have not entered IMAP host.", output);
-			Assert.Contains("tab: Tab3", output.Substring(output.LastIndexOf("> show")));
+			Assert.Contains("tab: Tab31\n", output.Substring(output.LastIndexOf("> show")));
 		}
 
 		// Scans the two sources, ticks everything, fills the account fields and exports; the given
