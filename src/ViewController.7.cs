@@ -127,9 +127,10 @@ namespace MacMBoxExport
 
 					imapClient.Dispose();
 					int portNumberOldStd = 993;
-					// The port comes from IMAPPort. If it is not an integer, Parse throws into the
-					// outer catch, which sets the flag to 0.
-					portNumberOldStd = int.Parse(IMAPPort);
+					// The port comes from IMAPPort, which only the IMAP type sets; Gmail and Yahoo keep
+					// 993. A port that is not an integer throws into the outer catch, which sets the flag to 0.
+					if (IMAPPort.Length > 0)
+						portNumberOldStd = int.Parse(IMAPPort);
 					try
 					{
 						// Export types 10, 11, 12 and 15 ignore the user's port and host and use
