@@ -2,8 +2,8 @@ using Xunit;
 
 namespace MacMBoxExport.Tests
 {
-	// The licence sheet, the About sheet, and the links handed to the desktop (Help, Buy, Support,
-	// Show Report). No key is accepted here and no config file may appear: the edition stays demo.
+	// The licence sheet, the About sheet, and the links handed to the desktop (Help, Buy, Support;
+	// Show Report is in FilterTests). No key is accepted here and no config file may appear: the edition stays demo.
 	public class LicenceTests
 	{
 		readonly string home = AppDriver.NewTempFolder("licence");
@@ -59,19 +59,6 @@ namespace MacMBoxExport.Tests
 			var run = RunWithOpener(3, "click HelpButton", "click BuyButton", "click SupportButton");
 			Assert.Equal(new[] { Constants.HELPURL, Constants.BUYURL, Constants.SUPPORTURL }, run.Opened);
 			Assert.DoesNotContain("EXCEPTION", run.Output);
-		}
-
-		[Fact]
-		public void ShowReport_HandsTheSavingLogToTheDesktop()
-		{
-			string mbox = TestMail.WriteMbox(Path.Combine(home, "in", "inbox.mbox"), TestMail.Plain("Report me"));
-			string dest = Directory.CreateDirectory(Path.Combine(home, "out")).FullName;
-			var run = RunWithOpener(1, "click Tab1AddFiles", mbox, "", "click NextButton", "wait Tab2WaitMessage2 File(s) scanning is completed",
-				"click Tab2OutlineView 0", "click NextButton", "pick PopupExportType EML", "click Tab3Box2DestBrowseButton", dest, "",
-				"click NextButton", "click NextButton", "wait StopButton Show Report", "click StopButton");
-			string log = Path.Combine(home, "Desktop", "TalsaTix", Constants.PRODUCTNAMEDIR, "SavingLog.txt");
-			Assert.Equal(new[] { log }, run.Opened);
-			Assert.True(File.Exists(log), run.Output);
 		}
 	}
 }
