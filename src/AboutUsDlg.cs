@@ -15,14 +15,8 @@ namespace MacMBoxExport
 		[Outlet]
 		NSButton AboutCloseButton { get; set; }
 
-		ViewController presentor;
-		// The name is shown once both the outlet and the window's controller are known, whichever
-		// of ViewDidLoad and the segue's setting of Presentor comes last.
-		public ViewController Presentor
-		{
-			get { return presentor; }
-			set { presentor = value; ShowProductName(); }
-		}
+		// Set by the window's PrepareForSegue, before ViewDidLoad.
+		public ViewController Presentor { get; set; }
 
 		public AboutUsDlg(IntPtr handle) : base(handle)
 		{
@@ -31,21 +25,13 @@ namespace MacMBoxExport
 		public override void ViewDidLoad()
 		{
 			base.ViewDidLoad();
-			ShowProductName();
-		}
-
-		void ShowProductName()
-		{
 			try
 			{
-				if (AboutProductName != null)
-				{
-					AboutProductName.StringValue = presentor != null ? presentor.ProductName() : Constants.PRODUCTNAMEDEMO;
-				}
+				AboutProductName.StringValue = Presentor.ProductName();
 			}
 			catch (Exception ex)
 			{
-				Log.WriteErrorLog(" " + string.Format("{0} exception caught", ex) + " in AUD.ShowProductName");
+				Log.WriteErrorLog(" " + string.Format("{0} exception caught", ex) + " in AUD.ViewDidLoad");
 			}
 		}
 

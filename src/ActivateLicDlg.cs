@@ -31,18 +31,16 @@ namespace MacMBoxExport
 		{
 			try
 			{
-				string strKey = LicKeyField.StringValue == null ? "" : LicKeyField.StringValue.Trim();
+				string strKey = LicKeyField.StringValue.Trim();
 				if (strKey.Length == 0)
 				{
-					NSAlert alert = new NSAlert() { AlertStyle = NSAlertStyle.Warning, Icon = NSImage.ImageNamed(NSImageName.Caution), MessageText = "Details Missing", InformativeText = "You have not entered the licence key." };
-					alert.RunModal();
+					Presentor.ShowAlert("Details Missing", "You have not entered the licence key.");
 					return;
 				}
 				string strMessage;
 				if (!LicenseServer.ActivationClient.Activate(Constants.PRODUCTNAMEDIR, strKey, out strMessage))
 				{
-					NSAlert alert = new NSAlert() { AlertStyle = NSAlertStyle.Warning, Icon = NSImage.ImageNamed(NSImageName.Caution), MessageText = "Activation failed", InformativeText = strMessage ?? "" };
-					alert.RunModal();
+					Presentor.ShowAlert("Activation failed", strMessage);
 					return;
 				}
 				Presentor.CreateConfigFile(Constants.CONFIGFILE);

@@ -21,8 +21,8 @@ namespace MacMBoxExport
 		// ReadFolderStructure builds it ("Root/Inbox"), "" for a node that is no folder.
 		public int SourceIndex { get; set; } = -1;
 		public string TreePath { get; set; } = "";
-
-		public Node() { }
+		// The folder holds no item ("Exclude empty folders").
+		public bool Empty { get; set; }
 
 		public Node(string name, Node parent)
 		{

@@ -28,7 +28,7 @@ namespace MacMBoxExport
 
 		public static string Decrypt(string text, string key)
 		{
-			byte[] all = Convert.FromBase64String(text.Trim());
+			byte[] all = Convert.FromBase64String(text);
 			using (Aes aes = Aes.Create())
 			{
 				aes.Key = SHA256.HashData(Encoding.UTF8.GetBytes(key));

@@ -24,7 +24,7 @@ namespace MacMBoxExport
 		List<int> TotOtherCountList = new List<int>();
 		List<int> TotFilesCountList = new List<int>();
 		List<int> TotExportedCountList = new List<int>();
-		Node nodeTree = new Node();
+		Node nodeTree = new Node("Files", null);
 		Tab1TableDataSource Tab1DataSourceObj = new Tab1TableDataSource();
 		Tab4TableDataSource Tab4DataSourceObj = new Tab4TableDataSource();
 
@@ -102,9 +102,7 @@ namespace MacMBoxExport
 		string Tab4ItemStatusUpdateStr = "";
 		string Tab4ItemCountStatusUpdateStr = "";
 
-		string strWindowTitle = Constants.PRODUCTNAMEDEMO;
-
-		// Popup titles in EXPORTTYPE order (index = value); "MHTML" is taken as MHT too.
+		// Popup titles in EXPORTTYPE order (index = value).
 		static readonly string[] ExportTypeTitles = { "PST", "EML", "EMLX", "MSG", "MBOX", "HTML", "MHT", "CSV", "vCard", "ICS", "Gmail", "Outlook.com", "Yahoo", "PDF", "Thunderbird", "Office 365", "IMAP", "DOC", "TXT", "OLM", "AOL", "GoDaddy" };
 		static readonly string[] MonthTitles = { "Jan", "Feb", "Mar", "Apr", "May", "Jun", "Jul", "Aug", "Sep", "Oct", "Nov", "Dec" };
 
@@ -121,7 +119,6 @@ namespace MacMBoxExport
 				Tab1Table.Delegate = new Tab1TableDelegate(Tab1DataSourceObj);
 				Tab4Table.DataSource = Tab4DataSourceObj;
 				Tab4Table.Delegate = new Tab4TableDelegate(Tab4DataSourceObj);
-				nodeTree.Name = "Files";
 
 				CONFIGFILEPATH = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData, Environment.SpecialFolderOption.DoNotVerify) + "/" + Constants.PRODUCTNAMEDIR;
 				CONFIGFILENAMEWITHPATH = CONFIGFILEPATH + "/" + Constants.CONFIGFILE;
@@ -166,18 +163,7 @@ namespace MacMBoxExport
 			}
 			try
 			{
-				TabView.Select(TabView.Item(0));
-				BackButton.Hidden = true;
-				BackButton.Enabled = false;
-				StopButton.Hidden = true;
-				StopButton.Title = "Stop";
-				NextButton.Hidden = false;
-				NextButton.Enabled = true;
-				NextButton.Title = "Next";
-				Tab2WaitCursor.Hidden = true;
-				FirstProgressBar.Hidden = true;
-				Tab31Check1.State = NSCellStateValue.Off;
-				Tab31Check1Click(null);
+				// The buttons, the busy cursors and the filter controls start as the storyboard has them.
 				PopupExportType.SelectItem(0);
 				PopupExportTypeClick(null);
 			}
@@ -207,25 +193,18 @@ namespace MacMBoxExport
 
 		public string ProductName()
 		{
-			return strWindowTitle;
+			return ProdNameLabelText1.StringValue;
 		}
 
 		public void SetWindowTitle(string strTitle)
 		{
 			try
 			{
-				strWindowTitle = strTitle;
+				ProdNameLabelText1.StringValue = strTitle;
+				ProdNameLabelText2.StringValue = strTitle;
 				if (View.Window != null)
 				{
 					View.Window.Title = strTitle;
-				}
-				if (ProdNameLabelText1 != null)
-				{
-					ProdNameLabelText1.StringValue = strTitle;
-				}
-				if (ProdNameLabelText2 != null)
-				{
-					ProdNameLabelText2.StringValue = strTitle;
 				}
 			}
 			catch (Exception ex)
@@ -234,9 +213,9 @@ namespace MacMBoxExport
 			}
 		}
 
+		// Its caller shows the cursor first.
 		public void Tab2ShowBusyCursor()
 		{
-			Tab2WaitCursor.Hidden = false;
 			Tab2WaitCursor.StartAnimation(this);
 		}
 
@@ -248,8 +227,7 @@ namespace MacMBoxExport
 
 		public void GetSelectedExportType()
 		{
-			string strTitle = PopupExportType.SelectedItem.Title;
-			iExportType = strTitle == "MHTML" ? 6 : Array.IndexOf(ExportTypeTitles, strTitle);
+			iExportType = Array.IndexOf(ExportTypeTitles, PopupExportType.SelectedItem.Title);
 		}
 
 		public string GetExportTypeString(int iType)
@@ -344,7 +322,7 @@ namespace MacMBoxExport
 			BackButton.Enabled = true;
 		}
 
-		void ShowAlert(string strMessage, string strInfo)
+		public void ShowAlert(string strMessage, string strInfo)
 		{
 			NSAlert alert = new NSAlert() { AlertStyle = NSAlertStyle.Warning, Icon = NSImage.ImageNamed(NSImageName.Caution), MessageText = strMessage, InformativeText = strInfo };
 			alert.RunModal();
@@ -372,8 +350,8 @@ namespace MacMBoxExport
 
 		public void Tab4FileStatusUpdate()
 		{
-			Tab4FileCountStatusText.StringValue = Tab4FilesCountStatusUpdateStr ?? "";
-			Tab4StatusText.StringValue = SourcePath(Tab4FileStatusUpdateStr ?? "");
+			Tab4FileCountStatusText.StringValue = Tab4FilesCountStatusUpdateStr;
+			Tab4StatusText.StringValue = SourcePath(Tab4FileStatusUpdateStr);
 		}
 
 		// The workers read the PSTs the scan made from the mbox files; the user is shown the mbox.
@@ -385,14 +363,14 @@ namespace MacMBoxExport
 
 		public void Tab4FolderStatusUpdate()
 		{
-			Tab4FolderCountStatusText.StringValue = Tab4FolderCountStatusUpdateStr ?? "";
-			Tab4StatusText2.StringValue = Tab4FolderStatusUpdateStr ?? "";
+			Tab4FolderCountStatusText.StringValue = Tab4FolderCountStatusUpdateStr;
+			Tab4StatusText2.StringValue = Tab4FolderStatusUpdateStr;
 		}
 
 		public void Tab4ItemStatusUpdate()
 		{
-			Tab4ItemCountStatusText.StringValue = Tab4ItemCountStatusUpdateStr ?? "";
-			Tab4StatusText3.StringValue = Tab4ItemStatusUpdateStr ?? "";
+			Tab4ItemCountStatusText.StringValue = Tab4ItemCountStatusUpdateStr;
+			Tab4StatusText3.StringValue = Tab4ItemStatusUpdateStr;
 		}
 
 		/// <summary>

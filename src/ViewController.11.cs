@@ -17,12 +17,11 @@ namespace MacMBoxExport
 	// the IMAP folder helpers and the Thunderbird profile lookup.
 	public partial class ViewController
 	{
-		// The filters that only these methods read: date range, From, To, Subject, exclude empty folders.
+		// The filters that only these methods read: date range, From, To, Subject.
 		bool T31C1;
 		bool T31C2;
 		bool T31C3;
 		bool T31C4;
-		bool T31C6;
 		DateTime filterStartDate;
 		DateTime filterEndDate;
 		string filterFromText = "";
@@ -62,12 +61,8 @@ namespace MacMBoxExport
 				inputListFinRoot.Clear();
 				TotFolderCountList.Clear();
 
-				string tempBase = Path.GetTempPath();
-				if (!tempBase.EndsWith("/"))
-				{
-					tempBase += "/";
-				}
-				tempBase += "PDS_WizardTemp/";
+				// GetTempPath ends with the separator.
+				string tempBase = Path.GetTempPath() + "PDS_WizardTemp/";
 
 				foreach (string entry in inputList.ToList())
 				{
@@ -91,11 +86,7 @@ namespace MacMBoxExport
 							{
 								try
 								{
-									IDisposable probe = new MboxrdStorageReader(f, false) as IDisposable;
-									if (probe != null)
-									{
-										probe.Dispose();
-									}
+									new MboxrdStorageReader(f, false).Dispose();
 								}
 								catch (Exception)
 								{
@@ -138,7 +129,7 @@ namespace MacMBoxExport
 								break;
 							}
 							int sourceIndex = inputOSTFilesList.Count;
-							Node fileNode = new Node(Path.GetFileName(mboxPath), top) { SourceIndex = sourceIndex, TreePath = "" };
+							Node fileNode = new Node(Path.GetFileName(mboxPath), top) { SourceIndex = sourceIndex };
 							PersonalStorage pst = PersonalStorage.FromFile(pstPath, false);
 							int folderCount;
 							try
@@ -184,7 +175,6 @@ namespace MacMBoxExport
 					Tab2OutlineView.Delegate = new Tab2TableDelegate(dataSource);
 					Tab2OutlineView.ReloadData();
 					Tab2StopBusyCursor();
-					Tab2WaitCursor.Hidden = true;
 					Tab2WaitMessage.StringValue = " ";
 					Tab2WaitMessage2.StringValue = stopped ? "File(s) scanning is stopped" : "File(s) scanning is completed";
 					NextButton.Enabled = true;
@@ -198,11 +188,7 @@ namespace MacMBoxExport
 
 		void ScanErrorAlert(string path)
 		{
-			BeginInvokeOnMainThread(() =>
-			{
-				NSAlert alert = new NSAlert() { AlertStyle = NSAlertStyle.Warning, Icon = NSImage.ImageNamed(NSImageName.Caution), MessageText = "The file could not be read.", InformativeText = path };
-				alert.RunModal();
-			});
+			BeginInvokeOnMainThread(() => ShowAlert("The file could not be read.", path));
 		}
 
 		// Mail goes to a folder named after the mbox file, vCard items to "Contacts" and
@@ -210,10 +196,6 @@ namespace MacMBoxExport
 		void ConvertMboxToPst(string mboxPath, string pstPath)
 		{
 			Directory.CreateDirectory(Path.GetDirectoryName(pstPath));
-			if (File.Exists(pstPath))
-			{
-				File.Delete(pstPath);
-			}
 			MboxrdStorageReader reader = new MboxrdStorageReader(mboxPath, false);
 			PersonalStorage pst = PersonalStorage.Create(pstPath, FileFormatVersion.Unicode);
 			try
@@ -229,7 +211,7 @@ namespace MacMBoxExport
 						break;
 					}
 					MapiMessage mapi = MapiMessage.FromMailMessage(msg, MapiConversionOptions.UnicodeFormat);
-					object item = null;
+					IMapiMessageItem item = null;
 					try
 					{
 						item = mapi.ToMapiMessageItem();
@@ -271,11 +253,7 @@ namespace MacMBoxExport
 			finally
 			{
 				pst.Dispose();
-				IDisposable d = reader as IDisposable;
-				if (d != null)
-				{
-					d.Dispose();
-				}
+				reader.Dispose();
 			}
 		}
 
@@ -283,7 +261,7 @@ namespace MacMBoxExport
 		// number of folders (as ReadFolderStructure counts them).
 		int AddFolderNodes(FolderInfo folder, string name, string treePath, Node parent, int sourceIndex)
 		{
-			Node node = new Node(name, parent) { SourceIndex = sourceIndex, TreePath = treePath };
+			Node node = new Node(name, parent) { SourceIndex = sourceIndex, TreePath = treePath, Empty = folder.ContentCount == 0 };
 			int count = 1;
 			if (folder.HasSubFolders)
 			{
@@ -295,7 +273,8 @@ namespace MacMBoxExport
 			return count;
 		}
 
-		void GetSelectedItems(Node node)
+		// The ticked folders as "index:tree path"; with skipEmpty, not those that hold no item.
+		void GetSelectedItems(Node node, bool skipEmpty = false)
 		{
 			try
 			{
@@ -303,18 +282,13 @@ namespace MacMBoxExport
 				{
 					return;
 				}
-				if (node.TreePath != null && node.TreePath.Length > 0 && node.State == 2)
+				if (node.TreePath.Length > 0 && node.State == 2 && !(skipEmpty && node.Empty))
 				{
 					inputListFin.Add(node.SourceIndex + ":" + node.TreePath);
-					while (inputListFinCount.Count <= node.SourceIndex)
-					{
-						inputListFinCount.Add(0);
-					}
-					inputListFinCount[node.SourceIndex]++;
 				}
 				foreach (Node child in node.NodeList)
 				{
-					GetSelectedItems(child);
+					GetSelectedItems(child, skipEmpty);
 				}
 			}
 			catch (Exception ex)
@@ -325,25 +299,21 @@ namespace MacMBoxExport
 
 		bool FilterAlert(string text)
 		{
-			NSAlert alert = new NSAlert() { AlertStyle = NSAlertStyle.Warning, Icon = NSImage.ImageNamed(NSImageName.Caution), MessageText = "Details Missing", InformativeText = text };
-			alert.RunModal();
+			ShowAlert("Details Missing", text);
 			return false;
 		}
 
 		bool GetTab3Filters()
 		{
-			T31C = T31C1 = T31C2 = T31C3 = T31C4 = T31C5 = T31C6 = T31C7 = T31C8 = false;
-			if (ExcludeFolderList == null)
-			{
-				ExcludeFolderList = new List<string>();
-			}
+			T31C = T31C1 = T31C2 = T31C3 = T31C4 = T31C5 = T31C7 = T31C8 = false;
 			ExcludeFolderList.Clear();
 			RebuildScanPsts();
-			// The selection again from the tree: an earlier export may have dropped empty folders.
+			// The selection again from the tree, as an earlier export with "Exclude empty
+			// folders" may have left it without them.
+			bool filters = Tab31Check1.State == NSCellStateValue.On;
 			inputListFin.Clear();
-			inputListFinCount.Clear();
-			GetSelectedItems(nodeTree);
-			if (Tab31Check1.State != NSCellStateValue.On)
+			GetSelectedItems(nodeTree, filters && Tab31Check1ExEmFolCheck.State == NSCellStateValue.On);
+			if (!filters)
 			{
 				return true;
 			}
@@ -387,14 +357,9 @@ namespace MacMBoxExport
 			T31C4 = c4;
 			T31C5 = c5;
 			ExcludeFolderList.AddRange(exFolders);
-			T31C6 = Tab31Check1ExEmFolCheck.State == NSCellStateValue.On;
 			T31C7 = Tab31Check1ExAttCheck.State == NSCellStateValue.On;
 			T31C8 = Tab31Check1InAttCheck.State == NSCellStateValue.On;
 			T31C = c1 || c2 || c3 || c4;
-			if (T31C6)
-			{
-				RemoveEmptySelectedFolders();
-			}
 			return true;
 		}
 
@@ -422,50 +387,6 @@ namespace MacMBoxExport
 				catch (Exception ex)
 				{
 					Log.WriteErrorLog(" " + string.Format("{0} exception caught", ex) + " in VC.RebuildScanPsts");
-				}
-			}
-		}
-
-		// "Exclude empty folders": drop the selected folders that hold no item.
-		void RemoveEmptySelectedFolders()
-		{
-			for (int i = 0; i < inputOSTFilesList.Count; i++)
-			{
-				HashSet<string> empty = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
-				try
-				{
-					PersonalStorage pst = PersonalStorage.FromFile(inputOSTFilesList[i].Remove(0, 1), false);
-					try
-					{
-						FolderInfo root = pst.RootFolder;
-						CollectEmptyFolders(root, root.DisplayName.Length == 0 ? "Root" : root.DisplayName, empty);
-					}
-					finally
-					{
-						pst.Dispose();
-					}
-				}
-				catch (Exception ex)
-				{
-					Log.WriteErrorLog(" " + string.Format("{0} exception caught", ex) + " in VC.RemoveEmptySelectedFolders");
-					continue;
-				}
-				string prefix = i + ":";
-				inputListFin.RemoveAll(s => s.StartsWith(prefix) && empty.Contains(s.Substring(prefix.Length)));
-			}
-		}
-
-		void CollectEmptyFolders(FolderInfo folder, string treePath, HashSet<string> empty)
-		{
-			if (folder.ContentCount == 0)
-			{
-				empty.Add(treePath);
-			}
-			if (folder.HasSubFolders)
-			{
-				foreach (FolderInfo sub in folder.GetSubFolders())
-				{
-					CollectEmptyFolders(sub, treePath + "/" + sub.DisplayName, empty);
 				}
 			}
 		}
@@ -650,15 +571,10 @@ namespace MacMBoxExport
 		}
 
 		// "Work/x.mbox" -> { "Work", "x.mbox" }: each level gets a ".sbd" folder, the last one
-		// the mbox file beside it (2.cs:799-880); null for an empty path.
+		// the mbox file beside it (2.cs:799-880).
 		string[] getSubDirInfo(string relPath)
 		{
-			if (string.IsNullOrEmpty(relPath))
-			{
-				return null;
-			}
-			string[] parts = relPath.Split(new char[] { '/' }, StringSplitOptions.RemoveEmptyEntries);
-			return parts.Length == 0 ? null : parts;
+			return relPath.Split(new char[] { '/' }, StringSplitOptions.RemoveEmptyEntries);
 		}
 	}
 }

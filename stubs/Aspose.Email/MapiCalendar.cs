@@ -16,20 +16,19 @@ namespace Aspose.Email.Mapi
 	{
 		string uid = Guid.NewGuid().ToString();
 		string trigger = "-PT15M";
+		string body = "", organizer = "";
+		readonly List<string> attendees = new List<string>();
 
-		public string Subject { get; set; } = "";
-		public string Location { get; set; } = "";
-		public string Body { get; set; } = "";
-		public DateTime StartDate { get; set; }
-		public DateTime EndDate { get; set; }
-		public bool IsAllDay { get; set; }
-		public string Organizer { get; set; } = "";
-		public List<string> Attendees { get; } = new List<string>();
-		public string[] Categories { get; set; } = new string[0];
-		public bool ReminderSet { get; set; }
-		public string ReminderFileParameter { get; set; } = "";
-		public string Billing { get; set; } = "";
-		public string Mileage { get; set; } = "";
+		public string Subject { get; }
+		public string Location { get; } = "";
+		public DateTime StartDate { get; }
+		public DateTime EndDate { get; }
+		public bool IsAllDay { get; }
+		public string[] Categories { get; } = new string[0];
+		public bool ReminderSet { get; }
+		public string ReminderFileParameter { get; } = "";
+		public string Billing { get; } = "";
+		public string Mileage { get; } = "";
 
 		internal MapiCalendar(string ical, string subject)
 		{
@@ -74,7 +73,7 @@ namespace Aspose.Email.Mapi
 						Location = text;
 						break;
 					case "DESCRIPTION":
-						Body = text;
+						body = text;
 						break;
 					case "UID":
 						uid = text;
@@ -87,10 +86,10 @@ namespace Aspose.Email.Mapi
 						EndDate = ContentLines.ParseDate(text);
 						break;
 					case "ORGANIZER":
-						Organizer = mail;
+						organizer = mail;
 						break;
 					case "ATTENDEE":
-						Attendees.Add(mail);
+						attendees.Add(mail);
 						break;
 					case "CATEGORIES":
 						Categories = ContentLines.Split(l.Value, ',').Select(s => s.Trim()).Where(s => s.Length > 0).ToArray();
@@ -132,9 +131,9 @@ namespace Aspose.Email.Mapi
 			Line("DTEND", Date(EndDate, IsAllDay));
 			Line("SUMMARY:", ContentLines.Escape(Subject));
 			Line("LOCATION:", ContentLines.Escape(Location));
-			Line("DESCRIPTION:", ContentLines.Escape(Body));
-			Line("ORGANIZER:", Organizer.Length > 0 ? "mailto:" + Organizer : "");
-			foreach (string a in Attendees)
+			Line("DESCRIPTION:", ContentLines.Escape(body));
+			Line("ORGANIZER:", organizer.Length > 0 ? "mailto:" + organizer : "");
+			foreach (string a in attendees)
 			{
 				Line("ATTENDEE;RSVP=TRUE:mailto:", a);
 			}

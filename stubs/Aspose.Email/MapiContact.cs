@@ -30,19 +30,17 @@ namespace Aspose.Email.Mapi
 	public class MapiContactElectronicAddress
 	{
 		public string EmailAddress { get; set; } = "";
-		public string DisplayName { get; set; } = "";
-		public string AddressType { get; set; } = "";
 		public string FaxNumber { get; set; } = "";
 	}
 
 	public class MapiContactElectronicAddressPropertySet
 	{
 		public MapiContactElectronicAddress Email1 { get; } = new MapiContactElectronicAddress();
-		public MapiContactElectronicAddress Email2 { get; } = new MapiContactElectronicAddress();
-		public MapiContactElectronicAddress Email3 { get; } = new MapiContactElectronicAddress();
+		internal MapiContactElectronicAddress Email2 { get; } = new MapiContactElectronicAddress();
+		internal MapiContactElectronicAddress Email3 { get; } = new MapiContactElectronicAddress();
 		public MapiContactElectronicAddress BusinessFax { get; } = new MapiContactElectronicAddress();
 		public MapiContactElectronicAddress HomeFax { get; } = new MapiContactElectronicAddress();
-		public string WebPage { get; set; } = "";
+		internal string WebPage { get; set; } = "";
 	}
 
 	public class MapiContactPhysicalAddress
@@ -58,7 +56,7 @@ namespace Aspose.Email.Mapi
 	{
 		public MapiContactPhysicalAddress HomeAddress { get; } = new MapiContactPhysicalAddress();
 		public MapiContactPhysicalAddress WorkAddress { get; } = new MapiContactPhysicalAddress();
-		public MapiContactPhysicalAddress OtherAddress { get; } = new MapiContactPhysicalAddress();
+		internal MapiContactPhysicalAddress OtherAddress { get; } = new MapiContactPhysicalAddress();
 	}
 
 	public class MapiContactTelephonePropertySet
@@ -125,12 +123,11 @@ namespace Aspose.Email.Mapi
 						NameInfo.Generation = ContentLines.Part(v, 4);
 						break;
 					case "EMAIL":
-						MapiContactElectronicAddress a = emails == 0 ? e.Email1 : emails == 1 ? e.Email2 : e.Email3;
-						if (emails++ < 3)
+						if (emails < 3)
 						{
-							a.EmailAddress = text;
-							a.AddressType = "SMTP";
+							(emails == 0 ? e.Email1 : emails == 1 ? e.Email2 : e.Email3).EmailAddress = text;
 						}
+						emails++;
 						break;
 					case "TEL":
 						if (p.Contains("FAX"))
@@ -193,10 +190,6 @@ namespace Aspose.Email.Mapi
 			if (NameInfo.DisplayName.Length == 0)
 			{
 				NameInfo.DisplayName = string.Join(" ", new[] { NameInfo.DisplayNamePrefix, NameInfo.GivenName, NameInfo.MiddleName, NameInfo.Surname, NameInfo.Generation }.Where(s => s.Length > 0));
-			}
-			foreach (MapiContactElectronicAddress a in new[] { e.Email1, e.Email2, e.Email3 }.Where(a => a.EmailAddress.Length > 0))
-			{
-				a.DisplayName = NameInfo.DisplayName.Length > 0 ? NameInfo.DisplayName + " (" + a.EmailAddress + ")" : a.EmailAddress;
 			}
 		}
 

@@ -20,7 +20,7 @@ namespace Aspose.Email.Mapi
 		VCard
 	}
 
-	public partial class MapiMessage : IMapiMessageItem
+	public partial class MapiMessage
 	{
 		public IMapiMessageItem ToMapiMessageItem()
 		{

@@ -5,15 +5,13 @@ using System;
 using System.IO;
 using System.Linq;
 using MimeKit;
-using MimeKit.Text;
 
 namespace Aspose.Email.Mapi
 {
 	public enum BodyContentType
 	{
 		PlainText,
-		Html,
-		Rtf
+		Html
 	}
 
 	public class MapiConversionOptions
@@ -48,14 +46,7 @@ namespace Aspose.Email.Mapi
 			}
 		}
 
-		public string BodyHtml
-		{
-			get
-			{
-				MimeBody.Split(Mime, out TextPart text, out TextPart html);
-				return html?.Text ?? new TextToHtml().Convert(text?.Text ?? "");
-			}
-		}
+		public string BodyHtml => MimeBody.Html(Mime);
 
 		public BodyContentType BodyType
 		{
@@ -79,14 +70,6 @@ namespace Aspose.Email.Mapi
 		public void Save(Stream stream)
 		{
 			MsgFile.Write(Mime, stream);
-		}
-
-		public void Save(string path)
-		{
-			using (FileStream s = File.Create(path))
-			{
-				Save(s);
-			}
 		}
 
 		static string Display(InternetAddressList list) => string.Join("; ", list.Mailboxes.Select(m => string.IsNullOrEmpty(m.Name) ? m.Address : m.Name));

@@ -56,7 +56,7 @@ namespace Aspose.Email.Storage.Mbox
 				{
 					message.Write(last);
 				}
-				int gt = line.TakeWhile(c => c == '>').Count();
+				int gt = Mboxrd.Quotes(line, 0);
 				last = gt > 0 && Mboxrd.IsFromLine(line, gt) ? line[1..] : line;
 			}
 			pending = line;
@@ -96,22 +96,13 @@ namespace Aspose.Email.Storage.Mbox
 			string from = "From " + (string.IsNullOrEmpty(sender?.Address) ? "MAILER-DAEMON" : sender.Address) + " "
 				+ date.ToString("ddd MMM ", CultureInfo.InvariantCulture) + date.Day.ToString().PadLeft(2) + date.ToString(" HH:mm:ss yyyy", CultureInfo.InvariantCulture) + "\n";
 			stream.Write(System.Text.Encoding.ASCII.GetBytes(from));
-			MemoryStream body = new MemoryStream();
-			FormatOptions options = FormatOptions.Default.Clone();
-			options.NewLineFormat = NewLineFormat.Unix;
-			mime.WriteTo(options, body);
-			byte[] data = body.ToArray();
+			byte[] data = MimeBody.UnixBytes(mime);
 			int start = 0;
 			while (start < data.Length)
 			{
 				int end = Array.IndexOf(data, (byte)'\n', start);
 				end = end == -1 ? data.Length : end + 1;
-				int gt = 0;
-				while (start + gt < end && data[start + gt] == '>')
-				{
-					gt++;
-				}
-				if (Mboxrd.IsFromLine(data, start + gt))
+				if (Mboxrd.IsFromLine(data, start + Mboxrd.Quotes(data, start)))
 				{
 					stream.WriteByte((byte)'>');
 				}
@@ -138,6 +129,17 @@ namespace Aspose.Email.Storage.Mbox
 		internal static bool IsFromLine(byte[] data, int index)
 		{
 			return data.Length - index >= 5 && data[index] == 'F' && data[index + 1] == 'r' && data[index + 2] == 'o' && data[index + 3] == 'm' && data[index + 4] == ' ';
+		}
+
+		// The number of '>' that quote the line starting at index.
+		internal static int Quotes(byte[] data, int index)
+		{
+			int gt = 0;
+			while (index + gt < data.Length && data[index + gt] == '>')
+			{
+				gt++;
+			}
+			return gt;
 		}
 	}
 }

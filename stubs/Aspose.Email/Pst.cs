@@ -15,7 +15,6 @@ namespace Aspose.Email.Storage.Pst
 {
 	public enum FileFormatVersion
 	{
-		Ansi,
 		Unicode
 	}
 
@@ -265,7 +264,6 @@ namespace Aspose.Email.Storage.Pst
 			this.items = items.ToList();
 		}
 
-		public int Count => items.Count;
 		public IEnumerator<MessageInfo> GetEnumerator() => items.GetEnumerator();
 		IEnumerator IEnumerable.GetEnumerator() => items.GetEnumerator();
 	}

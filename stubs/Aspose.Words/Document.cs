@@ -31,9 +31,9 @@ namespace Aspose.Words
 
 		public Document(Stream stream, LoadOptions loadOptions)
 		{
-			if (stream.CanSeek)
-				stream.Position = 0;
-			string html = new StreamReader(stream, loadOptions?.Encoding ?? Encoding.UTF8).ReadToEnd();
+			// The caller has just written the HTML into the stream.
+			stream.Position = 0;
+			string html = new StreamReader(stream, loadOptions.Encoding).ReadToEnd();
 			const RegexOptions opt = RegexOptions.IgnoreCase | RegexOptions.Singleline;
 			html = Regex.Replace(html, @"<!--.*?-->|<(script|style|head|title)\b.*?</\1\s*>", " ", opt);
 			html = Regex.Replace(html, @"\s+", " ");

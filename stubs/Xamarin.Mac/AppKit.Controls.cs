@@ -34,58 +34,22 @@ namespace AppKit
 		Info
 	}
 
-	public class NSResponder : NSObject
+	public class NSView : NSObject
 	{
-		public NSResponder()
-		{
-		}
+		internal readonly List<NSView> Subviews = new List<NSView>();
 
-		public NSResponder(IntPtr handle) : base(handle)
-		{
-		}
-	}
-
-	public class NSView : NSResponder
-	{
-		readonly List<NSView> subviews = new List<NSView>();
-		NSWindow window;
-
-		public NSView()
-		{
-		}
-
-		public NSView(CGRect frame)
-		{
-			Frame = frame;
-		}
-
-		public CGRect Frame { get; set; }
 		public bool Hidden { get; set; }
 		public string Identifier { get; set; }
 		public string ToolTip { get; set; }
-		public NSView Superview { get; private set; }
+		// Set on a view controller's view only.
+		public NSWindow Window { get; internal set; }
+		internal NSView Superview { get; private set; }
 		// Set on the page view of a tab view item: the page shows only while its item is selected.
 		internal NSTabViewItem TabItem { get; set; }
 
-		public NSView[] Subviews
-		{
-			get { return subviews.ToArray(); }
-		}
-
-		public NSWindow Window
-		{
-			get { return window ?? Superview?.Window ?? TabItem?.TabView?.Window; }
-			internal set { window = value; }
-		}
-
 		public void AddSubview(NSView view)
 		{
-			if (view == null)
-			{
-				return;
-			}
-			view.Superview?.subviews.Remove(view);
-			subviews.Add(view);
+			Subviews.Add(view);
 			view.Superview = this;
 		}
 	}
@@ -95,44 +59,18 @@ namespace AppKit
 		public NSLineBreakMode LineBreakMode { get; set; }
 	}
 
-	public class NSActionCell : NSCell
-	{
-	}
-
-	public class NSButtonCell : NSActionCell
-	{
-	}
-
-	public class NSMenuItemCell : NSButtonCell
-	{
-	}
-
-	public class NSPopUpButtonCell : NSMenuItemCell
+	public class NSPopUpButtonCell : NSCell
 	{
 	}
 
 	public class NSControl : NSView
 	{
-		public NSControl()
-		{
-		}
-
-		public NSControl(CGRect frame) : base(frame)
-		{
-		}
-
 		public bool Enabled { get; set; } = true;
-		public virtual string StringValue { get; set; } = "";
+		public string StringValue { get; set; } = "";
 		public NSCell Cell { get; } = new NSCell();
 
 		public double DoubleValue
 		{
-			get
-			{
-				double d;
-				double.TryParse(StringValue, NumberStyles.Float, CultureInfo.InvariantCulture, out d);
-				return d;
-			}
 			set { StringValue = value.ToString(CultureInfo.InvariantCulture); }
 		}
 
@@ -151,14 +89,14 @@ namespace AppKit
 		{
 		}
 
-		public NSTextField(CGRect frame) : base(frame)
+		public NSTextField(CGRect frame)
 		{
 		}
 
 		public NSColor BackgroundColor { get; set; }
-		public bool Bordered { get; set; } = true;
+		public bool Bordered { get; set; }
 		public bool Editable { get; set; } = true;
-		public bool Selectable { get; set; } = true;
+		public bool Selectable { get; set; }
 	}
 
 	public class NSSecureTextField : NSTextField
@@ -175,7 +113,7 @@ namespace AppKit
 		{
 		}
 
-		public NSButton(CGRect frame) : base(frame)
+		public NSButton(CGRect frame)
 		{
 		}
 
@@ -193,23 +131,18 @@ namespace AppKit
 
 	public class NSMenuItem : NSObject
 	{
-		public NSMenuItem(string title)
+		internal NSMenuItem(string title)
 		{
 			Title = title;
 		}
 
-		public string Title { get; set; }
+		public string Title { get; }
 	}
 
 	public class NSPopUpButton : NSButton
 	{
 		readonly List<NSMenuItem> items = new List<NSMenuItem>();
 		NSMenuItem selected;
-
-		public nint ItemCount
-		{
-			get { return items.Count; }
-		}
 
 		public NSMenuItem SelectedItem
 		{
@@ -221,7 +154,7 @@ namespace AppKit
 			get { return selected == null ? -1 : items.IndexOf(selected); }
 		}
 
-		public string[] ItemTitles()
+		internal string[] ItemTitles()
 		{
 			return items.Select(i => i.Title).ToArray();
 		}
@@ -233,7 +166,7 @@ namespace AppKit
 			int i = items.FindIndex(m => m.Title == title);
 			if (i >= 0)
 			{
-				RemoveItem(i);
+				RemoveAt(i);
 			}
 			items.Add(new NSMenuItem(title));
 			if (selected == null)
@@ -250,23 +183,17 @@ namespace AppKit
 			{
 				throw new ArgumentOutOfRangeException(nameof(title), "No item titled " + title);
 			}
-			RemoveItem(i);
+			RemoveAt(i);
 		}
 
-		public void RemoveItem(nint index)
+		void RemoveAt(int index)
 		{
-			NSMenuItem item = items[(int)index];
-			items.RemoveAt((int)index);
+			NSMenuItem item = items[index];
+			items.RemoveAt(index);
 			if (item == selected)
 			{
 				selected = items.Count > 0 ? items[0] : null;
 			}
-		}
-
-		public void RemoveAllItems()
-		{
-			items.Clear();
-			selected = null;
 		}
 
 		public void SelectItem(nint index)
@@ -301,24 +228,23 @@ namespace AppKit
 		}
 	}
 
+	// Nothing is drawn, so an image keeps nothing of its name.
 	public class NSImage : NSObject
 	{
-		public string Name { get; private set; }
-
 		public static NSImage ImageNamed(string name)
 		{
-			return new NSImage { Name = name };
+			return new NSImage();
 		}
 
 		public static NSImage ImageNamed(NSImageName name)
 		{
-			return new NSImage { Name = name.ToString() };
+			return new NSImage();
 		}
 	}
 
 	public class NSImageView : NSControl
 	{
-		public NSImageView(CGRect frame) : base(frame)
+		public NSImageView(CGRect frame)
 		{
 		}
 
@@ -332,9 +258,8 @@ namespace AppKit
 
 	public class NSTabViewItem : NSObject
 	{
-		public string Identifier { get; set; }
-		public NSView View { get; set; }
-		public NSTabView TabView { get; internal set; }
+		internal string Identifier { get; set; }
+		internal NSTabView TabView { get; set; }
 	}
 
 	public class NSTabView : NSView
@@ -343,7 +268,7 @@ namespace AppKit
 
 		public NSTabViewItem Selected { get; private set; }
 
-		public void Add(NSTabViewItem item)
+		internal void Add(NSTabViewItem item)
 		{
 			items.Add(item);
 			item.TabView = this;
@@ -360,17 +285,13 @@ namespace AppKit
 
 		public void Select(NSTabViewItem item)
 		{
-			if (items.Contains(item))
-			{
-				Selected = item;
-			}
+			Selected = item;
 		}
 	}
 
 	public class NSTableColumn : NSObject
 	{
-		public string Identifier { get; set; }
-		public string Title { get; set; } = "";
+		public string Title { get; internal set; }
 	}
 
 	public class NSTableCellView : NSView
@@ -437,7 +358,7 @@ namespace AppKit
 
 		public NSTableViewDataSource DataSource { get; set; }
 		public NSTableViewDelegate Delegate { get; set; }
-		public NSIndexSet SelectedRows { get; internal set; } = new NSIndexSet();
+		public NSIndexSet SelectedRows { get; internal set; } = new NSIndexSet(new nuint[0]);
 
 		// No views are kept for reuse: the delegate makes a new one each time.
 		public NSView MakeView(string identifier, NSObject owner)
@@ -446,7 +367,7 @@ namespace AppKit
 		}
 
 		// Rows past the end are dropped from the selection, as AppKit does on reload.
-		public virtual void ReloadData()
+		public void ReloadData()
 		{
 			nint n = RowCount;
 			SelectedRows = new NSIndexSet(SelectedRows.Where(r => (nint)r < n));

@@ -21,7 +21,7 @@ namespace AppKit
 		CloseButton = 0
 	}
 
-	public class NSWindow : NSResponder
+	public class NSWindow : NSObject
 	{
 		readonly NSButton closeButton = new NSButton { Title = "Close" };
 
@@ -33,16 +33,7 @@ namespace AppKit
 		}
 	}
 
-	public class NSPanel : NSWindow
-	{
-	}
-
-	public class NSSavePanel : NSPanel
-	{
-		public NSUrl Url { get; protected set; }
-	}
-
-	public class NSOpenPanel : NSSavePanel
+	public class NSOpenPanel : NSObject
 	{
 		public static NSOpenPanel OpenPanel
 		{
@@ -54,14 +45,18 @@ namespace AppKit
 		public bool AllowsMultipleSelection { get; set; }
 		public NSUrl[] Urls { get; private set; } = new NSUrl[0];
 
+		public NSUrl Url
+		{
+			get { return Urls.FirstOrDefault(); }
+		}
+
 		public nint RunModal()
 		{
-			if (!MainLoop.OnMainThread)
-			{
-				nint r = 0;
-				MainLoop.Invoke(() => r = RunModal());
-				return r;
-			}
+			return MainLoop.Invoke(Choose);
+		}
+
+		nint Choose()
+		{
 			string what = CanChooseFiles && CanChooseDirectories ? "files or folders" : CanChooseDirectories ? "folders" : "files";
 			MainLoop.Print("OPENPANEL: choose " + what + (AllowsMultipleSelection ? " (several)" : " (one)"));
 			var paths = new List<string>();
@@ -79,37 +74,33 @@ namespace AppKit
 				paths.RemoveRange(1, paths.Count - 1);
 			}
 			Urls = paths.Select(p => new NSUrl(p)).ToArray();
-			Url = Urls[0];
 			return 1;
 		}
 	}
 
 	public class NSAlert : NSObject
 	{
-		readonly List<NSButton> buttons = new List<NSButton>();
+		readonly List<string> buttons = new List<string>();
 
 		public NSAlertStyle AlertStyle { get; set; }
 		public NSImage Icon { get; set; }
 		public string MessageText { get; set; } = "";
 		public string InformativeText { get; set; } = "";
 
-		public NSButton AddButton(string title)
+		public void AddButton(string title)
 		{
-			var b = new NSButton { Title = title };
-			buttons.Add(b);
-			return b;
+			buttons.Add(title);
 		}
 
 		// Returns 1000 + the index of the pressed button (1000 when the input has ended).
 		public nint RunModal()
 		{
-			if (!MainLoop.OnMainThread)
-			{
-				nint r = 0;
-				MainLoop.Invoke(() => r = RunModal());
-				return r;
-			}
-			List<string> titles = buttons.Count > 0 ? buttons.Select(b => b.Title).ToList() : new List<string> { "OK" };
+			return MainLoop.Invoke(Ask);
+		}
+
+		nint Ask()
+		{
+			List<string> titles = buttons.Count > 0 ? buttons : new List<string> { "OK" };
 			MainLoop.Print("ALERT: " + MainLoop.OneLine(MessageText) + " | " + MainLoop.OneLine(InformativeText) + " [" + string.Join(", ", titles) + "]");
 			if (titles.Count < 2)
 			{

@@ -1,6 +1,6 @@
-// Stand-in for Xamarin.Mac's Foundation namespace: NSObject with its main-thread dispatch (handed to
-// the stand-in's main loop), NSString, NSIndexSet, NSUrl, NSNotification and the binding attributes
-// that the storyboard loader reads.
+// Stand-in for Xamarin.Mac's Foundation namespace: NSObject with its posting of work to the main
+// thread (handed to the stand-in's main loop), NSString, NSIndexSet, NSUrl and the binding
+// attributes (the storyboard loader finds classes by Register and actions by Export).
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -8,32 +8,15 @@ using AppKit;
 
 namespace Foundation
 {
-	public class NSObject : IDisposable
+	public class NSObject
 	{
-		public NSObject()
-		{
-		}
-
-		public NSObject(IntPtr handle)
-		{
-		}
-
 		public void BeginInvokeOnMainThread(Action action)
 		{
 			MainLoop.Post(action);
 		}
 
-		public void InvokeOnMainThread(Action action)
-		{
-			MainLoop.Invoke(action);
-		}
-
+		// Nothing native is held.
 		public void Dispose()
-		{
-			Dispose(true);
-		}
-
-		protected virtual void Dispose(bool disposing)
 		{
 		}
 	}
@@ -56,11 +39,6 @@ namespace Foundation
 			return str == null ? null : new NSString(str);
 		}
 
-		public static implicit operator string(NSString str)
-		{
-			return str?.value;
-		}
-
 		public override string ToString()
 		{
 			return value;
@@ -70,15 +48,11 @@ namespace Foundation
 	// A sorted set of row indexes (a table's selection).
 	public class NSIndexSet : NSObject, IEnumerable<nuint>
 	{
-		readonly SortedSet<nuint> set = new SortedSet<nuint>();
-
-		public NSIndexSet()
-		{
-		}
+		readonly SortedSet<nuint> set;
 
 		internal NSIndexSet(IEnumerable<nuint> indexes)
 		{
-			set.UnionWith(indexes);
+			set = new SortedSet<nuint>(indexes);
 		}
 
 		public nuint Count
@@ -99,7 +73,7 @@ namespace Foundation
 
 	public class NSUrl : NSObject
 	{
-		public NSUrl(string path)
+		internal NSUrl(string path)
 		{
 			Path = path;
 		}
@@ -107,62 +81,36 @@ namespace Foundation
 		public string Path { get; }
 	}
 
-	public class NSNotification : NSObject
-	{
-	}
-
 	[AttributeUsage(AttributeTargets.Class)]
 	public sealed class RegisterAttribute : Attribute
 	{
-		public RegisterAttribute()
-		{
-		}
-
 		public RegisterAttribute(string name)
 		{
 			Name = name;
 		}
 
-		public string Name { get; set; }
+		public string Name { get; }
 	}
 
-	[AttributeUsage(AttributeTargets.Property | AttributeTargets.Field)]
+	[AttributeUsage(AttributeTargets.Property)]
 	public sealed class OutletAttribute : Attribute
 	{
-		public OutletAttribute()
-		{
-		}
-
-		public OutletAttribute(string name)
-		{
-			Name = name;
-		}
-
-		public string Name { get; set; }
 	}
 
-	[AttributeUsage(AttributeTargets.Method | AttributeTargets.Property | AttributeTargets.Constructor)]
+	[AttributeUsage(AttributeTargets.Method)]
 	public class ExportAttribute : Attribute
 	{
-		public ExportAttribute()
-		{
-		}
-
 		public ExportAttribute(string selector)
 		{
 			Selector = selector;
 		}
 
-		public string Selector { get; set; }
+		public string Selector { get; }
 	}
 
 	[AttributeUsage(AttributeTargets.Method)]
 	public sealed class ActionAttribute : ExportAttribute
 	{
-		public ActionAttribute()
-		{
-		}
-
 		public ActionAttribute(string selector) : base(selector)
 		{
 		}

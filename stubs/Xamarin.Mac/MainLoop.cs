@@ -1,7 +1,8 @@
 // Stand-in for the AppKit run loop: one main thread runs, in order, the typed commands read from
 // standard input (the stand-in's mouse and keyboard) and the work that other threads post to it.
 // Commands: show | click NAME | click NAME ROW | type NAME TEXT | pick NAME TITLE | rows NAME ROW... |
-// wait NAME TEXT | quit. Controls are named by their outlet names (else their storyboard identifier).
+// wait NAME TEXT | quit. Controls are named by their outlet names (else their storyboard identifier);
+// the main window's close button is CloseButton.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -22,11 +23,6 @@ namespace AppKit
 		static Thread mainThread;
 		// The main window's scene first, then the sheets shown over it.
 		internal static readonly List<Scene> Windows = new List<Scene>();
-
-		internal static bool OnMainThread
-		{
-			get { return mainThread == null || Thread.CurrentThread == mainThread; }
-		}
 
 		internal static void Start()
 		{
@@ -63,7 +59,7 @@ namespace AppKit
 
 		internal static void Invoke(Action action)
 		{
-			if (OnMainThread)
+			if (Thread.CurrentThread == mainThread)
 			{
 				action();
 				return;
@@ -89,6 +85,13 @@ namespace AppKit
 			{
 				ExceptionDispatchInfo.Capture(error).Throw();
 			}
+		}
+
+		internal static T Invoke<T>(Func<T> func)
+		{
+			T result = default;
+			Invoke(() => { result = func(); });
+			return result;
 		}
 
 		// The next input line, for modal UI on the main thread; null once the input has ended.
@@ -169,9 +172,8 @@ namespace AppKit
 			Quit();
 		}
 
-		internal static void Quit()
+		static void Quit()
 		{
-			Guard(() => NSApplication.SharedApplication.Delegate?.WillTerminate(new NSNotification()));
 			Console.Out.Flush();
 			Environment.Exit(0);
 		}
@@ -199,7 +201,7 @@ namespace AppKit
 				Print("ERROR: unknown command: " + line.Trim());
 				return;
 			}
-			NSObject o = Windows.AsEnumerable().Reverse().Select(s => s.Find(w[1])).FirstOrDefault(x => x != null);
+			NSObject o = Windows.AsEnumerable().Reverse().SelectMany(s => s.Named).FirstOrDefault(p => p.Key == w[1]).Value;
 			string arg = w.Length > 2 ? w[2] : "";
 			if (o == null)
 			{
@@ -225,18 +227,17 @@ namespace AppKit
 
 		static void Act(string verb, string name, NSObject o, string arg)
 		{
+			// A table's row is clicked at its checkbox.
 			if (verb == "click" && o is NSTableView table && arg.Length > 0)
 			{
-				NSButton box = RowViews(table, int.Parse(arg)).Select(Checkbox).FirstOrDefault(b => b != null);
-				if (box == null)
+				o = RowViews(table, int.Parse(arg)).Select(Checkbox).FirstOrDefault(b => b != null);
+				if (o == null)
 				{
 					Print("ERROR: row " + arg + " of " + name + " has no checkbox");
 					return;
 				}
-				box.State = box.State == NSCellStateValue.On ? NSCellStateValue.Off : NSCellStateValue.On;
-				box.Activate();
 			}
-			else if (verb == "click" && o is NSButton button)
+			if (verb == "click" && o is NSButton button)
 			{
 				if (button.IsSwitch)
 				{
@@ -404,23 +405,19 @@ namespace AppKit
 			NSTabView tabs = s.Named.Select(p => p.Value).OfType<NSTabView>().FirstOrDefault();
 			if (tabs != null)
 			{
-				Print("tab: " + tabs.Selected?.Identifier);
+				Print("tab: " + Text(tabs));
 			}
-			var controls = s.Named.Where(p => p.Value is NSView && !(p.Value is NSTabView)).ToList();
-			if (Windows.Count == 1)
+			foreach (var p in s.Named.Where(p => p.Value is NSView v && !(v is NSTabView) && Shown(v)))
 			{
-				controls.Add(new KeyValuePair<string, NSObject>("CloseButton", s.Window.StandardWindowButton(NSWindowButton.CloseButton)));
-			}
-			foreach (var p in controls.Where(p => Shown((NSView)p.Value)))
-			{
+				string quoted = " \"" + OneLine(Text(p.Value)) + "\"";
 				string en = p.Value is NSControl c && !c.Enabled ? " disabled" : " enabled";
 				switch (p.Value)
 				{
 					case NSPopUpButton pop:
-						Print(p.Key + ": popup \"" + Text(pop) + "\"" + en + " items: " + string.Join("|", pop.ItemTitles().Select((t, i) => (i == pop.IndexOfSelectedItem ? "*" : "") + t)));
+						Print(p.Key + ": popup" + quoted + en + " items: " + string.Join("|", pop.ItemTitles().Select((t, i) => (i == pop.IndexOfSelectedItem ? "*" : "") + t)));
 						break;
 					case NSButton b:
-						Print(p.Key + ": " + (b.IsSwitch ? "checkbox \"" + OneLine(b.Title) + "\" " + State(b.State) : "button \"" + OneLine(b.Title) + "\"") + en);
+						Print(p.Key + ": " + (b.IsSwitch ? "checkbox" + quoted + " " + State(b.State) : "button" + quoted) + en);
 						break;
 					case NSOutlineView ov:
 						var tree = ov.Rows();
@@ -429,8 +426,7 @@ namespace AppKit
 						{
 							NSView v = RowViews(ov, i).First();
 							NSButton box = Checkbox(v);
-							string text = v == null ? OneLine(ov.DataSource.GetObjectValue(ov, ov.Columns.FirstOrDefault(), tree[i].Item)?.ToString()) : CellText(v);
-							Print(p.Key + "[" + i + "]: depth=" + tree[i].Depth + " " + (box == null ? "-" : State(box.State)) + " \"" + text + "\"");
+							Print(p.Key + "[" + i + "]: depth=" + tree[i].Depth + " " + (box == null ? "-" : State(box.State)) + " \"" + CellText(v) + "\"");
 						}
 						break;
 					case NSTableView t:
@@ -441,14 +437,14 @@ namespace AppKit
 							Print(p.Key + "[" + i + "]: " + string.Join(" | ", RowViews(t, i).Select(v => "\"" + CellText(v) + "\"")));
 						}
 						break;
-					case NSTextField f:
-						Print(p.Key + ": field \"" + OneLine(f.StringValue) + "\"" + en);
+					case NSTextField:
+						Print(p.Key + ": field" + quoted + en);
 						break;
 					case NSProgressIndicator pi:
 						Print(p.Key + ": progress " + Text(pi) + (pi.Animating ? " running" : " stopped"));
 						break;
-					case NSBox box:
-						Print(p.Key + ": box \"" + OneLine(box.Title) + "\"");
+					case NSBox:
+						Print(p.Key + ": box" + quoted);
 						break;
 				}
 			}

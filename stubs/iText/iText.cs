@@ -271,17 +271,12 @@ namespace iText.Layout.Properties
 {
 	public enum TextAlignment
 	{
-		LEFT,
-		CENTER,
-		RIGHT,
-		JUSTIFIED
+		CENTER
 	}
 
 	public enum VerticalAlignment
 	{
-		TOP,
-		MIDDLE,
-		BOTTOM
+		TOP
 	}
 }
 
@@ -336,21 +331,18 @@ namespace iText.Layout
 			canvas = pdfCanvas;
 		}
 
-		// Draws on the canvas's own page; (x, y) is in PDF points from the bottom-left corner.
+		// Draws on the canvas's own page; (x, y) is in PDF points from the bottom-left corner. The
+		// program asks only for CENTER and TOP: the middle of the text's top edge is put at (x, y).
 		public Canvas ShowTextAligned(Paragraph p, float x, float y, int pageNumber, TextAlignment textAlign, VerticalAlignment vertAlign, float radAngle)
 		{
-			if (canvas.Page == null)
-				return this;
 			DejaVuFontResolver.Install();
-			var font = new XFont(p.Font?.Name ?? "Helvetica", p.FontSize, XFontStyleEx.Regular, new XPdfFontOptions(PdfFontEncoding.WinAnsi));
+			var font = new XFont(p.Font.Name, p.FontSize, XFontStyleEx.Regular, new XPdfFontOptions(PdfFontEncoding.WinAnsi));
 			using XGraphics gfx = XGraphics.FromPdfPage(canvas.Page, XGraphicsPdfPageOptions.Append);
 			XSize size = gfx.MeasureString(p.Text, font);
 			double top = canvas.Page.Height.Point - y;
 			gfx.RotateAtTransform(-radAngle * 180 / Math.PI, new XPoint(x, top));
-			double left = textAlign == TextAlignment.CENTER ? x - size.Width / 2 : textAlign == TextAlignment.RIGHT ? x - size.Width : x;
-			top -= vertAlign == VerticalAlignment.BOTTOM ? size.Height : vertAlign == VerticalAlignment.MIDDLE ? size.Height / 2 : 0;
 			var brush = new XSolidBrush(XColor.FromArgb((int)(canvas.Opacity * 255), canvas.Fill));
-			gfx.DrawString(p.Text, font, brush, left, top, XStringFormats.TopLeft);
+			gfx.DrawString(p.Text, font, brush, x - size.Width / 2, top, XStringFormats.TopLeft);
 			return this;
 		}
 	}

@@ -44,7 +44,7 @@ namespace MacMBoxExport.Tests
 			{
 				string output = Run(store, type, password, false, "wait TabView Tab31", "show");
 				Assert.Contains(alert, output);
-				Assert.StartsWith(" \"" + Constants.PRODUCTNAMEDEMO + "\"\ntab: Tab31\n", output.Split("show: window").Last());
+				Assert.StartsWith(" \"" + Constants.PRODUCTNAMEDEMO + "\"\ntab: Tab31\n", AppDriver.LastShow(output));
 				Assert.Empty(store.Messages(Address));
 				if (logged != null)
 				{
@@ -59,17 +59,7 @@ namespace MacMBoxExport.Tests
 		{
 			string a = TestMail.WriteMbox(Path.Combine(home, "in", "a.mbox"), Mails);
 			string b = TestMail.WriteMbox(Path.Combine(home, "in", "b.mbox"), Beta);
-			var commands = new List<string> { "click Tab1AddFiles", a, b, "", "click NextButton", "wait Tab2WaitMessage2 File(s) scanning is completed",
-				"click Tab2OutlineView 3", "click Tab2OutlineView 6", "click NextButton", "pick PopupExportType " + type, "type Tab3Box4EditEmail " + Address };
-			if (password != null)
-			{
-				commands.Add("type Tab3Box4EditPassword " + password);
-			}
-			if (defaultFolders)
-			{
-				commands.Add("click Tab3DefaultFolder");
-			}
-			commands.AddRange(new[] { "click NextButton", "click NextButton" });
+			var commands = AppDriver.Scan(new[] { a, b }, 3, 6).Concat(AppDriver.Upload(type, Address, password, defaultFolders));
 			return AppDriver.Run(home, commands.Concat(end), store.Environment);
 		}
 	}

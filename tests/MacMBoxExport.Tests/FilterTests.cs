@@ -72,7 +72,7 @@ namespace MacMBoxExport.Tests
 			string mbox = TestMail.WriteMbox(Path.Combine(home, "in", "three.mbox"), TestMail.Three());
 			string output = Export(new[] { mbox }, new[] { 1 }, filter, "show");
 			Assert.Contains("ALERT: Details Missing | " + alert, output);
-			Assert.Contains("tab: Tab31\n", output.Split("> show").Last());
+			Assert.Contains("tab: Tab31\n", AppDriver.LastShow(output));
 			Assert.Empty(Directory.GetFileSystemEntries(dest));
 		}
 
@@ -104,17 +104,12 @@ namespace MacMBoxExport.Tests
 
 		// Without filters the demo writes 25 of the 30 mails; Tab4 shows the source, its counts and
 		// "Complete", the alert names the destination, and Show Report opens SavingLog.txt, which holds
-		// the run (xdg-open is a script that notes what it is asked to open).
+		// the run (xdg-open is a fake that notes what it is asked to open).
 		[Fact]
 		public void TheDemoWrites25Of30AndShowReportOpensTheLogOfTheRun()
 		{
-			string bin = Directory.CreateDirectory(Path.Combine(home, "bin")).FullName;
-			string opened = Path.Combine(home, "opened.txt");
-			File.WriteAllText(Path.Combine(bin, "xdg-open"), "#!/bin/sh\necho \"$1\" > " + opened + "\n");
-			File.SetUnixFileMode(Path.Combine(bin, "xdg-open"), UnixFileMode.UserRead | UnixFileMode.UserWrite | UnixFileMode.UserExecute);
-			var env = new Dictionary<string, string> { ["PATH"] = bin + ":" + Environment.GetEnvironmentVariable("PATH") };
 			string mbox = Thirty();
-			string output = Export(new[] { mbox }, new[] { 1 }, new string[0], env, "wait StopButton Show Report", "show", "click StopButton");
+			string output = Export(new[] { mbox }, new[] { 1 }, new string[0], AppDriver.FakeOpener(home), "wait StopButton Show Report", "show", "click StopButton");
 			Assert.Contains("ALERT: Conversion completed successfully | Output: " + dest + "/", output);
 			Assert.Contains("Tab4Table[0]: \"thirty.mbox\" | \"25\" | \"0\" | \"0\" | \"0\" | \"Complete\"", output);
 			Assert.Contains("StopButton: button \"Show Report\" enabled", output);
@@ -125,11 +120,7 @@ namespace MacMBoxExport.Tests
 			Assert.Contains("Tab4ProgressBar: progress 100 stopped", output);
 			Assert.Equal(25, Subjects(RunFolder("thirty.mbox", "Root", "thirty.mbox")).Distinct().Count());
 			string log = Path.Combine(home, "Desktop", "TalsaTix", "MacMBoxExport", "SavingLog.txt");
-			for (int i = 0; i < 50 && !File.Exists(opened); i++)
-			{
-				Thread.Sleep(100);
-			}
-			Assert.Equal(log, File.ReadAllText(opened).Trim());
+			Assert.Equal(new[] { log }, AppDriver.Opened(home, 1));
 			string report = File.ReadAllText(log);
 			Assert.Contains("Saving Type : EML", report);
 			Assert.Contains("Total Messages Converted : 25/30", report);
@@ -163,11 +154,8 @@ namespace MacMBoxExport.Tests
 		// (if any) and presses Export; then the end commands (by default: wait for the end, show).
 		string Export(string[] mboxes, int[] ticks, string[] filters, Dictionary<string, string> env, params string[] end)
 		{
-			var commands = new List<string> { "click Tab1AddFiles" };
-			commands.AddRange(mboxes);
-			commands.AddRange(new[] { "", "click NextButton", "wait Tab2WaitMessage2 File(s) scanning is completed" });
-			commands.AddRange(ticks.Select(r => "click Tab2OutlineView " + r));
-			commands.AddRange(new[] { "click NextButton", "pick PopupExportType EML", "click Tab3Box2DestBrowseButton", dest, "", "click NextButton" });
+			var commands = AppDriver.Scan(mboxes, ticks);
+			commands.AddRange(new[] { "pick PopupExportType EML", "click Tab3Box2DestBrowseButton", dest, "", "click NextButton" });
 			if (filters.Length > 0)
 			{
 				commands.Add("click Tab31Check1");

@@ -42,8 +42,8 @@ namespace MacMBoxExport.Tests
 					top + "/second.mbox", top + "/second.mbox/Root", top + "/second.mbox/Root/second.mbox" };
 			}
 			Assert.Equal(expected, added.OrderBy(f => f, StringComparer.Ordinal));
-			AssertSame(FirstMails, server.Messages(expected[defaultFolder ? 1 : 3], user));
-			AssertSame(SecondMails, server.Messages(expected[defaultFolder ? 2 : 6], user));
+			TestMail.AssertSame(FirstMails, server.Messages(expected[defaultFolder ? 1 : 3], user));
+			TestMail.AssertSame(SecondMails, server.Messages(expected[defaultFolder ? 2 : 6], user));
 		}
 
 		// Gmail and Yahoo: port 993 (TLS from the start), the provider's domain added to a bare name.
@@ -56,8 +56,8 @@ namespace MacMBoxExport.Tests
 			var before = server.Folders(user);
 			AssertCompleted(Upload(type, "tester", server.Password));
 			string top = Assert.Single(server.Folders(user).Except(before), f => !f.Contains('/'));
-			AssertSame(FirstMails, server.Messages(top + "/first.mbox/Root/first.mbox", user));
-			AssertSame(SecondMails, server.Messages(top + "/second.mbox/Root/second.mbox", user));
+			TestMail.AssertSame(FirstMails, server.Messages(top + "/first.mbox/Root/first.mbox", user));
+			TestMail.AssertSame(SecondMails, server.Messages(top + "/second.mbox/Root/second.mbox", user));
 		}
 
 		// A refused login: Gmail's client reports "Invalid Credentials" (the login alert); IMAP falls
@@ -69,7 +69,7 @@ namespace MacMBoxExport.Tests
 		{
 			string output = Upload(type, "tester@gmail.com", "wrong", type == "IMAP" ? server.Host : null, server.Port.ToString(), false, "wait TabView Tab31", "show");
 			Assert.Contains(alert, output);
-			Assert.Contains("tab: Tab31", output.Substring(output.LastIndexOf("> show")));
+			Assert.Contains("tab: Tab31", AppDriver.LastShow(output));
 			Assert.DoesNotContain("Conversion completed", output);
 		}
 
@@ -84,7 +84,7 @@ namespace MacMBoxExport.Tests
 			string output = Upload("IMAP", "retry@example.com", server.Password, server.Host, server.Port.ToString(), true, "wait StopButton Show Report", "Retry", "Ignore", "Ignore", "show");
 			Assert.Equal(3, output.Split("ALERT: Message Saving failed | ").Length - 1);
 			Assert.Contains("ALERT: Conversion completed successfully", output);
-			AssertSame(FirstMails, server.Messages("first.mbox", "retry@example.com"));
+			TestMail.AssertSame(FirstMails, server.Messages("first.mbox", "retry@example.com"));
 		}
 
 		// The IMAP fields are checked when Export is clicked: an empty host stops on Tab31.
@@ -93,25 +93,15 @@ namespace MacMBoxExport.Tests
 		{
 			string output = Upload("IMAP", server.User, server.Password, "", server.Port.ToString(), false, "show");
 			Assert.Contains("ALERT: Details Missing | You have not entered IMAP host.", output);
-			Assert.Contains("tab: Tab31\n", output.Substring(output.LastIndexOf("> show")));
+			Assert.Contains("tab: Tab31\n", AppDriver.LastShow(output));
 		}
 
 		// Scans the two sources, ticks everything, fills the account fields and exports; the given
 		// commands replace the wait for the end of the export.
 		string Upload(string type, string user, string password, string host = null, string port = null, bool defaultFolder = false, params string[] then)
 		{
-			var commands = new List<string> { "click Tab1AddFiles", TestMail.WriteMbox(Path.Combine(home, "first.mbox"), FirstMails),
-				TestMail.WriteMbox(Path.Combine(home, second), SecondMails), "", "click NextButton", "wait Tab2WaitMessage2 File(s) scanning is completed",
-				"click Tab2OutlineView 0", "click NextButton", "pick PopupExportType " + type, "type Tab3Box4EditEmail " + user, "type Tab3Box4EditPassword " + password };
-			if (host != null)
-			{
-				commands.AddRange(new[] { "type Tab3Box4EditHost " + host, "type Tab3Box4EditPort " + port });
-			}
-			if (defaultFolder)
-			{
-				commands.Add("click Tab3DefaultFolder");
-			}
-			commands.AddRange(new[] { "click NextButton", "click NextButton" });
+			var commands = AppDriver.Scan(new[] { TestMail.WriteMbox(Path.Combine(home, "first.mbox"), FirstMails), TestMail.WriteMbox(Path.Combine(home, second), SecondMails) }, 0);
+			commands.AddRange(AppDriver.Upload(type, user, password, defaultFolder, host, port));
 			commands.AddRange(then.Length > 0 ? then : new[] { "wait StopButton Show Report", "show" });
 			return AppDriver.Run(home, commands, server.Environment, TimeSpan.FromMinutes(2));
 		}
@@ -121,12 +111,6 @@ namespace MacMBoxExport.Tests
 			Assert.Contains("ALERT: Conversion completed successfully", output);
 			Assert.Contains("Tab4Table[0]: \"first.mbox\" | \"3\" | \"0\" | \"0\" | \"0\" | \"Complete\"", output);
 			Assert.Contains("Tab4Table[1]: \"second.mbox\" | \"2\" | \"0\" | \"0\" | \"0\" | \"Complete\"", output);
-		}
-
-		static void AssertSame(MimeMessage[] expected, List<MimeMessage> actual)
-		{
-			Assert.Equal(expected.Select(m => m.Subject + " " + m.From + " " + m.Date + " " + m.TextBody?.TrimEnd() + m.HtmlBody?.TrimEnd() + " " + string.Join(",", m.Attachments.Select(a => a.ContentDisposition.FileName))),
-				actual.Select(m => m.Subject + " " + m.From + " " + m.Date + " " + m.TextBody?.TrimEnd() + m.HtmlBody?.TrimEnd() + " " + string.Join(",", m.Attachments.Select(a => a.ContentDisposition.FileName))));
 		}
 	}
 }

@@ -64,7 +64,7 @@ namespace MacMBoxExport.Tests
 		[InlineData(true)]
 		public void VCardHoldsEachContact(bool single)
 		{
-			string root = Export("vCard", "\"0\" | \"2\" | \"0\"", single ? "click Tab3SingleVCF" : null);
+			string root = Export("vCard", "\"0\" | \"2\" | \"0\"", single ? new[] { "click Tab3SingleVCF" } : new string[0]);
 			string[] files = single ? new[] { "Contacts/AllContacts.vcf" } : Contacts.Select(c => "Contacts/" + c[0] + ".vcf").ToArray();
 			Assert.Equal(files, Files(root));
 			List<string> cards = files.SelectMany(f => Blocks(File.ReadAllText(Path.Combine(root, f)), "VCARD")).ToList();
@@ -100,20 +100,13 @@ namespace MacMBoxExport.Tests
 
 		// Runs the export of the whole tree (row 2, Root) and returns <dest>/<dated folder>/six.mbox/Root,
 		// after checking the mail, contact and calendar counts of the status table.
-		static string Export(string type, string counts, string option = null)
+		static string Export(string type, string counts, params string[] options)
 		{
 			string home = AppDriver.NewTempFolder("itemexport");
 			var items = Mails.Concat(Contacts.Select(c => TestMail.VCard(c[0], c[1], c[2]))).Concat(Events.Select((e, i) => TestMail.Event(e[0], Start.AddDays(i), e[1])));
 			string mbox = TestMail.WriteMbox(Path.Combine(home, "in", "six.mbox"), items.ToArray());
-			string dest = Path.Combine(home, "out");
-			Directory.CreateDirectory(dest);
-			var commands = new List<string> { "click Tab1AddFiles", mbox, "", "click NextButton", "wait Tab2WaitMessage2 File(s) scanning is completed", "click Tab2OutlineView 2", "click NextButton", "pick PopupExportType " + type };
-			if (option != null)
-			{
-				commands.Add(option);
-			}
-			commands.AddRange(new[] { "click Tab3Box2DestBrowseButton", dest, "", "click NextButton", "click NextButton", "wait StopButton Show Report", "show" });
-			string output = AppDriver.Run(home, commands);
+			string dest = Directory.CreateDirectory(Path.Combine(home, "out")).FullName;
+			string output = AppDriver.Run(home, AppDriver.Scan(new[] { mbox }, 2).Concat(AppDriver.ExportTo(type, dest, options)));
 			Assert.Contains("ALERT: Conversion completed successfully", output);
 			Assert.Contains("Tab4Table[0]: \"six.mbox\" | " + counts + " | \"0\" | \"Complete\"", output);
 			return Path.Combine(Assert.Single(Directory.GetDirectories(dest)), "six.mbox", "Root");

@@ -8,23 +8,6 @@ namespace MacMBoxExport.Tests
 	{
 		readonly string home = AppDriver.NewTempFolder("licence");
 
-		// Runs the program with a fake desktop opener (`xdg-open`, which .NET's UseShellExecute
-		// runs on Linux) first on PATH; returns the output and what was handed to the opener.
-		(string Output, string[] Opened) RunWithOpener(int expected, params string[] commands)
-		{
-			string bin = Directory.CreateDirectory(Path.Combine(home, "bin")).FullName;
-			string opened = Path.Combine(home, "opened.txt");
-			File.WriteAllText(Path.Combine(bin, "xdg-open"), "#!/bin/sh\necho \"$1\" >> '" + opened + "'\n");
-			File.SetUnixFileMode(Path.Combine(bin, "xdg-open"), (UnixFileMode)0x1ED);
-			string output = AppDriver.Run(home, commands, new Dictionary<string, string> { ["PATH"] = bin + ":" + Environment.GetEnvironmentVariable("PATH") });
-			// The opener runs on its own; give it a moment to write.
-			for (int i = 0; i < 50 && (!File.Exists(opened) || File.ReadAllLines(opened).Length < expected); i++)
-			{
-				Thread.Sleep(100);
-			}
-			return (output, File.Exists(opened) ? File.ReadAllLines(opened) : new string[0]);
-		}
-
 		[Fact]
 		public void ActivateLicence_EmptyKeyAlerts_KeyIsRefused_StaysDemo()
 		{
@@ -37,7 +20,7 @@ namespace MacMBoxExport.Tests
 			Assert.Contains("> click ActivateButton\nALERT: Details Missing | You have not entered the licence key.", output);
 			Assert.Contains("ALERT: Activation failed | The licence key was not accepted", output);
 			Assert.Contains("SHEET: ActivateLicDlg closed", output);
-			string last = output.Split("show: window").Last();
+			string last = AppDriver.LastShow(output);
 			Assert.StartsWith(" \"" + Constants.PRODUCTNAMEDEMO + "\"", last);
 			Assert.Contains("ActLic: button \"Activate licence\" enabled", last);
 			Assert.False(Directory.Exists(Path.Combine(home, ".config", Constants.PRODUCTNAMEDIR)), "a refused key wrote a config");
@@ -56,9 +39,9 @@ namespace MacMBoxExport.Tests
 		[Fact]
 		public void HelpBuySupport_HandTheirAddressToTheDesktop()
 		{
-			var run = RunWithOpener(3, "click HelpButton", "click BuyButton", "click SupportButton");
-			Assert.Equal(new[] { Constants.HELPURL, Constants.BUYURL, Constants.SUPPORTURL }, run.Opened);
-			Assert.DoesNotContain("EXCEPTION", run.Output);
+			string output = AppDriver.Run(home, new[] { "click HelpButton", "click BuyButton", "click SupportButton" }, AppDriver.FakeOpener(home));
+			Assert.Equal(new[] { Constants.HELPURL, Constants.BUYURL, Constants.SUPPORTURL }, AppDriver.Opened(home, 3));
+			Assert.DoesNotContain("EXCEPTION", output);
 		}
 	}
 }

@@ -52,8 +52,8 @@ namespace MacMBoxExport.Tests
 			string run = Export("MBOX");
 			Assert.Equal(new[] { "first.mbox/Root/first.mbox/first.mbox.mbox", "sub/second.mbox/Root/second.mbox/second.mbox.mbox" },
 				Directory.GetFiles(run, "*", SearchOption.AllDirectories).Select(f => Path.GetRelativePath(run, f)).OrderBy(f => f));
-			AssertSame(FirstMails, ReadMbox(Path.Combine(run, "first.mbox/Root/first.mbox/first.mbox.mbox")));
-			AssertSame(SecondMails, ReadMbox(Path.Combine(run, "sub/second.mbox/Root/second.mbox/second.mbox.mbox")));
+			TestMail.AssertSame(FirstMails, ReadMbox(Path.Combine(run, "first.mbox/Root/first.mbox/first.mbox.mbox")));
+			TestMail.AssertSame(SecondMails, ReadMbox(Path.Combine(run, "sub/second.mbox/Root/second.mbox/second.mbox.mbox")));
 		}
 
 		// Thunderbird: the default profile's Local Folders get the TalsaTix_<date> mbox and its .sbd
@@ -73,8 +73,8 @@ namespace MacMBoxExport.Tests
 			string[] files = { "", ".sbd/first.mbox", ".sbd/first.mbox.sbd/Root", ".sbd/first.mbox.sbd/Root.sbd/first.mbox",
 				".sbd/sub", ".sbd/sub.sbd/second.mbox", ".sbd/sub.sbd/second.mbox.sbd/Root", ".sbd/sub.sbd/second.mbox.sbd/Root.sbd/second.mbox" };
 			Assert.Equal(files.Select(f => top + f).OrderBy(f => f), Directory.GetFiles(local, "*", SearchOption.AllDirectories).Select(f => Path.GetRelativePath(local, f)).OrderBy(f => f));
-			AssertSame(FirstMails, ReadMbox(Path.Combine(local, top + files[3])));
-			AssertSame(SecondMails, ReadMbox(Path.Combine(local, top + files[7])));
+			TestMail.AssertSame(FirstMails, ReadMbox(Path.Combine(local, top + files[3])));
+			TestMail.AssertSame(SecondMails, ReadMbox(Path.Combine(local, top + files[7])));
 		}
 
 		[Fact]
@@ -117,28 +117,20 @@ namespace MacMBoxExport.Tests
 		// Thunderbird, browses to <home>/out; returns the run's dated folder.
 		string Export(string type, params string[] options)
 		{
-			var commands = new List<string> { "pick PopupExportType " + type };
-			commands.AddRange(options);
-			if (type != "Thunderbird")
-			{
-				commands.AddRange(new[] { "click Tab3Box2DestBrowseButton", Path.Combine(home, "out"), "" });
-			}
-			commands.AddRange(new[] { "click NextButton", "click NextButton", "wait StopButton Show Report", "show" });
-			Directory.CreateDirectory(Path.Combine(home, "out"));
-			string output = Run(commands.ToArray());
+			string dest = Directory.CreateDirectory(Path.Combine(home, "out")).FullName;
+			string output = Run(AppDriver.ExportTo(type, type == "Thunderbird" ? null : dest, options).ToArray());
 			Assert.Contains("ALERT: Conversion completed successfully", output);
 			Assert.Contains("Tab4Table[0]: \"first.mbox\" | \"3\" | \"" + (type == "PST" || type == "OLM" ? 2 : 0) + "\" | \"0\" | \"0\" | \"Complete\"", output);
 			Assert.Contains("Tab4Table[1]: \"second.mbox\" | \"2\" | \"0\" | \"0\" | \"0\" | \"Complete\"", output);
-			return type == "Thunderbird" ? null : Assert.Single(Directory.GetDirectories(Path.Combine(home, "out")));
+			return type == "Thunderbird" ? null : Assert.Single(Directory.GetDirectories(dest));
 		}
 
+		// Scans the two sources, ticks everything and goes to Tab3; then the given commands.
 		string Run(params string[] then)
 		{
 			string first = TestMail.WriteMbox(Path.Combine(home, "in", "first.mbox"), FirstMails.Concat(Contacts).ToArray());
 			TestMail.WriteMbox(Path.Combine(home, "in", "folder", "sub", "second.mbox"), SecondMails);
-			var commands = new List<string> { "click Tab1AddFiles", first, "", "click Tab1AddFolder", Path.Combine(home, "in", "folder"), "",
-				"click NextButton", "wait Tab2WaitMessage2 File(s) scanning is completed", "click Tab2OutlineView 0", "click NextButton" };
-			return AppDriver.Run(home, commands.Concat(then));
+			return AppDriver.Run(home, AppDriver.Scan(new[] { first, Path.Combine(home, "in", "folder") }, 0).Concat(then));
 		}
 
 		// Each folder that holds items, by path in the PST (after its file's path), as "<class>: <subjects>".
@@ -171,20 +163,6 @@ namespace MacMBoxExport.Tests
 				}
 			}
 			return list;
-		}
-
-		static void AssertSame(MimeMessage[] expected, List<MimeMessage> actual)
-		{
-			Assert.Equal(expected.Length, actual.Count);
-			for (int i = 0; i < expected.Length; i++)
-			{
-				Assert.Equal(expected[i].Subject, actual[i].Subject);
-				Assert.Equal(expected[i].From.ToString(), actual[i].From.ToString());
-				Assert.Equal(expected[i].Date, actual[i].Date);
-				Assert.Equal(expected[i].TextBody?.TrimEnd(), actual[i].TextBody?.TrimEnd());
-				Assert.Equal(expected[i].HtmlBody?.TrimEnd(), actual[i].HtmlBody?.TrimEnd());
-				Assert.Equal(expected[i].Attachments.Select(a => a.ContentDisposition.FileName), actual[i].Attachments.Select(a => a.ContentDisposition.FileName));
-			}
 		}
 	}
 }

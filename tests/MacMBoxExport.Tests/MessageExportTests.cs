@@ -122,15 +122,9 @@ namespace MacMBoxExport.Tests
 		{
 			string home = AppDriver.NewTempFolder("msgexport");
 			string mbox = TestMail.WriteMbox(Path.Combine(home, "in", "three.mbox"), Mails);
-			string dest = Path.Combine(home, "out");
-			Directory.CreateDirectory(dest);
-			var commands = new List<string> { "click Tab1AddFiles", mbox, "", "click NextButton", "wait Tab2WaitMessage2 File(s) scanning is completed", "click Tab2OutlineView 3", "click NextButton", "pick PopupExportType " + type };
-			if (convention != null)
-			{
-				commands.Add("pick PopupNameCon " + convention);
-			}
-			commands.AddRange(new[] { "click Tab3Box2DestBrowseButton", dest, "", "click NextButton", "click NextButton", "wait StopButton Show Report", "show" });
-			string output = AppDriver.Run(home, commands);
+			string dest = Directory.CreateDirectory(Path.Combine(home, "out")).FullName;
+			string[] naming = convention == null ? new string[0] : new[] { "pick PopupNameCon " + convention };
+			string output = AppDriver.Run(home, AppDriver.Scan(new[] { mbox }, 3).Concat(AppDriver.ExportTo(type, dest, naming)));
 			Assert.Contains("ALERT: Conversion completed successfully", output);
 			Assert.Contains("Tab4Table[0]: \"three.mbox\" | \"3\"", output);
 			string folder = Path.Combine(Assert.Single(Directory.GetDirectories(dest)), "three.mbox", "Root", "three.mbox");

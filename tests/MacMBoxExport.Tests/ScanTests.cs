@@ -8,20 +8,18 @@ namespace MacMBoxExport.Tests
 	// layout of Tab3 and the filters of Tab31.
 	public class ScanTests
 	{
-		const string Scanned = "wait Tab2WaitMessage2 File(s) scanning is completed";
-
 		readonly string home = AppDriver.NewTempFolder("scan");
 
 		// a.mbox (a mail, a vCard, an event), b.mbox, and a folder holding sub/Archive (an mbox
 		// without extension) beside notes.txt; then Next and the scan.
-		string[] ScanCommands(params string[] more)
+		IEnumerable<string> ScanCommands(params string[] more)
 		{
 			string a = TestMail.WriteMbox(Path.Combine(home, "in", "a.mbox"), TestMail.Plain("Hello A"), TestMail.VCard("Jo Doe", "jo@example.com", "+1 555 0100"),
 				TestMail.Event("Review", new DateTime(2024, 6, 1, 10, 0, 0, DateTimeKind.Utc), "Room 1"));
 			string b = TestMail.WriteMbox(Path.Combine(home, "in", "b.mbox"), TestMail.Plain("Hello B"));
 			TestMail.WriteMbox(Path.Combine(home, "in", "dir", "sub", "Archive"), TestMail.Plain("Hello C"));
 			File.WriteAllText(Path.Combine(home, "in", "dir", "notes.txt"), "Not a mail box\n");
-			return new[] { "click Tab1AddFiles", a, b, "", "click Tab1AddFolder", Path.Combine(home, "in", "dir"), "", "click NextButton", Scanned }.Concat(more).ToArray();
+			return AppDriver.Scan(new[] { a, b, Path.Combine(home, "in", "dir") }).Concat(more);
 		}
 
 		// The lines of each `show` block, by control name (the part before ": ").
@@ -43,7 +41,7 @@ namespace MacMBoxExport.Tests
 		[Fact]
 		public void Scan_ShowsEachSourceWithItsFolders_BackAndNextScanAgain()
 		{
-			string output = AppDriver.Run(home, ScanCommands("show", "click BackButton", "show", "click NextButton", Scanned, "show"));
+			string output = AppDriver.Run(home, ScanCommands("show", "click BackButton", "show", "click NextButton", AppDriver.Scanned, "show"));
 			Assert.Equal(FullTree, Tree(output, 0));
 			Assert.Equal("tab: Tab1", output.Split("show: window")[2].Split('\n')[1]);
 			Assert.Equal(FullTree, Tree(output, 2));
@@ -58,7 +56,7 @@ namespace MacMBoxExport.Tests
 			string broken = Path.Combine(home, "broken.mbox");
 			File.WriteAllText(broken, "From alice@example.com Mon May  6 09:00:00 2024\n");
 			string b = TestMail.WriteMbox(Path.Combine(home, "b.mbox"), TestMail.Plain("Hello B"));
-			string output = AppDriver.Run(home, "click Tab1AddFiles", broken, b, "", "click NextButton", Scanned, "show");
+			string output = AppDriver.Run(home, AppDriver.Scan(new[] { broken, b }).Append("show"));
 			Assert.Contains("ALERT: The file could not be read. | " + broken + " [OK]", output);
 			Assert.Equal("0 off Files,1 off b.mbox,2 off Root,3 off b.mbox", Tree(output, 0));
 		}
@@ -93,8 +91,7 @@ namespace MacMBoxExport.Tests
 		{
 			string dest = Directory.CreateDirectory(Path.Combine(home, "dest")).FullName;
 			string output = AppDriver.Run(home, ScanCommands("click Tab2OutlineView 1", "show", "click Tab2OutlineView 1", "show", "click NextButton",
-				"click Tab2OutlineView 9", "click NextButton", "pick PopupExportType EML", "click Tab3Box2DestBrowseButton", dest, "",
-				"click NextButton", "click NextButton", "wait StopButton Show Report"));
+				"click Tab2OutlineView 9", "click NextButton").Concat(AppDriver.ExportTo("EML", dest)));
 			Assert.Equal("0 off Files,1 on a.mbox,2 on Root,3 on a.mbox,3 on Contacts,3 on Calendar," + FullTree.Substring(FullTree.IndexOf("1 off b.mbox")), Tree(output, 0));
 			Assert.Equal(FullTree, Tree(output, 1));
 			Assert.Contains("> click NextButton\nALERT: You have not selected any files or folders. |  [OK]\n> click Tab2OutlineView 9", output);

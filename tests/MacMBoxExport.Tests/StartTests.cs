@@ -17,7 +17,7 @@ namespace MacMBoxExport.Tests
 		// The rows of Tab1Table as printed by the last `show`, each as "<path>".
 		static string[] Rows(string output)
 		{
-			return output.Split("show: window").Last().Split('\n').Where(l => l.StartsWith("Tab1Table[")).Select(l => l.Substring(l.IndexOf('"'))).ToArray();
+			return AppDriver.LastShow(output).Split('\n').Where(l => l.StartsWith("Tab1Table[")).Select(l => l.Substring(l.IndexOf('"'))).ToArray();
 		}
 
 		[Fact]

@@ -1,9 +1,10 @@
 using System.Text;
 using MimeKit;
+using Xunit;
 
 namespace MacMBoxExport.Tests
 {
-	// Builds the small mbox files that the tests feed to the program.
+	// Builds the small mbox files that the tests feed to the program, and compares the mails read back.
 	public static class TestMail
 	{
 		public static MimeMessage Plain(string subject, string from = "alice@example.com", string to = "bob@example.com", DateTime? date = null, string body = null)
@@ -80,6 +81,14 @@ namespace MacMBoxExport.Tests
 				}
 			}
 			return path;
+		}
+
+		// The mails read back match the ones sent: subject, sender, date, bodies, attachment names, in order.
+		public static void AssertSame(MimeMessage[] expected, List<MimeMessage> actual)
+		{
+			Func<MimeMessage, (string, string, DateTimeOffset, string, string, string)> key = m => (m.Subject, m.From.ToString(), m.Date, m.TextBody?.TrimEnd(),
+				m.HtmlBody?.TrimEnd(), string.Join(",", m.Attachments.Select(a => a.ContentDisposition.FileName)));
+			Assert.Equal(expected.Select(key), actual.Select(key));
 		}
 
 		static MimeMessage Head(string subject, string from, string to, DateTime? date)

@@ -5,8 +5,6 @@ namespace Aspose.Email.Clients
 {
 	public enum SecurityOptions
 	{
-		Auto,
-		None,
 		SSLExplicit,
 		SSLImplicit
 	}
@@ -16,9 +14,6 @@ namespace Aspose.Email.Clients
 	{
 		public OAuthNetworkCredential(string accessToken)
 		{
-			AccessToken = accessToken;
 		}
-
-		public string AccessToken { get; }
 	}
 }

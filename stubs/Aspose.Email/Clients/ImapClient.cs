@@ -105,10 +105,8 @@ namespace Aspose.Email.Clients.Imap
 			{
 				if (!mk.IsConnected)
 				{
-					var tls = SecurityOptions == SecurityOptions.SSLImplicit ? SecureSocketOptions.SslOnConnect
-						: SecurityOptions == SecurityOptions.SSLExplicit ? (port == 993 ? SecureSocketOptions.SslOnConnect : SecureSocketOptions.StartTls)
-						: SecurityOptions == SecurityOptions.None ? SecureSocketOptions.None : SecureSocketOptions.Auto;
-					mk.Connect(host, port, tls);
+					// Port 993 speaks TLS from the start, so SSLExplicit there connects as SSLImplicit does.
+					mk.Connect(host, port, SecurityOptions == SecurityOptions.SSLImplicit || port == 993 ? SecureSocketOptions.SslOnConnect : SecureSocketOptions.StartTls);
 				}
 				if (!mk.IsAuthenticated)
 					mk.Authenticate(user, password);
