@@ -121,7 +121,7 @@ namespace MacMBoxExport
 						string pstPath = unique + "/" + src[1];
 						try
 						{
-							ConvertMboxToPst(mboxPath, pstPath);
+							ConvertMboxToPst(mboxPath, pstPath, true);
 							if (Tab2StopFlag == 1)
 							{
 								File.Delete(pstPath);
@@ -192,8 +192,8 @@ namespace MacMBoxExport
 		}
 
 		// Mail goes to a folder named after the mbox file, vCard items to "Contacts" and
-		// iCalendar items to "Calendar".
-		void ConvertMboxToPst(string mboxPath, string pstPath)
+		// iCalendar items to "Calendar". Tab2's Stop ends only the scan's conversion (stoppable).
+		void ConvertMboxToPst(string mboxPath, string pstPath, bool stoppable)
 		{
 			Directory.CreateDirectory(Path.GetDirectoryName(pstPath));
 			MboxrdStorageReader reader = new MboxrdStorageReader(mboxPath, false);
@@ -206,7 +206,7 @@ namespace MacMBoxExport
 				MailMessage msg;
 				while ((msg = reader.ReadNextMessage()) != null)
 				{
-					if (Tab2StopFlag == 1)
+					if (stoppable && Tab2StopFlag == 1)
 					{
 						break;
 					}
@@ -381,7 +381,7 @@ namespace MacMBoxExport
 				{
 					if (!File.Exists(kv.Key))
 					{
-						ConvertMboxToPst(kv.Value, kv.Key);
+						ConvertMboxToPst(kv.Value, kv.Key, false);
 					}
 				}
 				catch (Exception ex)

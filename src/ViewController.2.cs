@@ -1912,10 +1912,6 @@ namespace MacMBoxExport
                     {
                         pstPStore.Dispose();
                     }
-                    BeginInvokeOnMainThread(() =>
-                    {
-                        OnExportComplete();
-                    });
                     if (StopFlag)
                     {
                         Log.WriteLog("Conversion aborted.");
@@ -1950,8 +1946,12 @@ namespace MacMBoxExport
                         string error = string.Format("{0} exception caught", e);
                         Log.WriteErrorLog(" " + error + " in VC.Thread08");
                     }
-                    
-                    
+                    // Posted once the temporary files are gone, so that the next Export
+                    // rebuilds them after this run's clean-up.
+                    BeginInvokeOnMainThread(() =>
+                    {
+                        OnExportComplete();
+                    });
                 }
                 catch (System.Exception eRead)
                 {

@@ -476,10 +476,6 @@ namespace MacMBoxExport
                     if (pstReaderSaveEML != null)
                         pstReaderSaveEML.Dispose();
 
-                    // Completion is queued to the UI before the final log lines, so the UI can
-                    // update while they are still being written.
-                    BeginInvokeOnMainThread(() => { OnExportComplete(); });
-
 		    if (StopFlag)
 		    {
                         Log.WriteLog("Conversion aborted.");
@@ -515,6 +511,9 @@ namespace MacMBoxExport
                         string strE1 = string.Format("{0} exception caught", ex);
                         Log.WriteErrorLog(" " + strE1 + " in VC.Thread08");
                     }
+                    // Completion is queued to the UI once the final log lines are written and
+                    // the temporary files deleted, so the next Export starts after the clean-up.
+                    BeginInvokeOnMainThread(() => { OnExportComplete(); });
                 }
                 catch (Exception ex)
                 {

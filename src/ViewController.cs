@@ -32,6 +32,9 @@ namespace MacMBoxExport
 				{
 					ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
 				}
+				// Each sign-in starts without the last run's client, so a failed one fails.
+				Client = null;
+				mailboxInfo = null;
 				NetworkCredential networkCredential = null;
 				List<string> list;
 				if (iExportType != 11)

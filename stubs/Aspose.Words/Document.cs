@@ -36,6 +36,8 @@ namespace Aspose.Words
 			string html = new StreamReader(stream, loadOptions.Encoding).ReadToEnd();
 			const RegexOptions opt = RegexOptions.IgnoreCase | RegexOptions.Singleline;
 			html = Regex.Replace(html, @"<!--.*?-->|<(script|style|head|title)\b.*?</\1\s*>", " ", opt);
+			// The line breaks of a <pre> block stay lines.
+			html = Regex.Replace(html, @"<pre\b.*?</pre\s*>", m => Regex.Replace(m.Value, @"\r?\n", "<br>"), opt);
 			html = Regex.Replace(html, @"\s+", " ");
 			html = Regex.Replace(html, @"<(br|/?(p|div|tr|h[1-6]|li|table))\b[^>]*>", "\n", opt);
 			html = Regex.Replace(html, @"</t[dh]\s*>", "\t", opt);

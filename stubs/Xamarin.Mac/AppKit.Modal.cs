@@ -1,9 +1,11 @@
 // Stand-in for Xamarin.Mac's windows and modal UI. NSAlert prints itself as one line and, with two
 // buttons or more, reads the title of the pressed button from the next input line; NSOpenPanel reads
-// the chosen paths one a line up to an empty line (an empty first line is Cancel). Called off the
+// the chosen paths one a line up to an empty line (an empty first line is Cancel) and leaves out a
+// path that is no existing file or folder of an allowed kind (none left is Cancel). Called off the
 // main thread, both run on the main thread and the caller waits, as AppKit requires.
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using Foundation;
 
@@ -65,6 +67,16 @@ namespace AppKit
 			{
 				paths.Add(line.Trim());
 			}
+			// As a real panel, only existing files or folders of the kinds allowed can be chosen.
+			paths.RemoveAll(p =>
+			{
+				bool chosen = (CanChooseFiles && File.Exists(p)) || (CanChooseDirectories && Directory.Exists(p));
+				if (!chosen)
+				{
+					MainLoop.Print("OPENPANEL: left out \"" + p + "\", not one of the " + what + " that can be chosen");
+				}
+				return !chosen;
+			});
 			if (paths.Count == 0)
 			{
 				return 0;

@@ -32,20 +32,23 @@ namespace MacMBoxExport.Tests
 			}
 		}
 
-		// A refused sign-in (wrong password; Office 365's interactive sign-in, which cannot complete
-		// here) alerts and returns to Tab31; an empty password is refused before the export starts.
+		// A refused sign-in (wrong password; Office 365's interactive sign-in, which MSAL refuses here)
+		// alerts, uploads nothing, even after a successful upload in the same run, and returns to
+		// Tab31; an empty password is refused before the export starts.
 		[Theory]
 		[InlineData("Outlook.com", "wrong", "ALERT: Connection failed |", "401")]
 		[InlineData("Outlook.com", null, "ALERT: Details Missing | You have not entered Outlook.com email password.", null)]
-		[InlineData("Office 365", Password, "ALERT: Connection failed |", "MSAL")]
+		[InlineData("Office 365", Password, "ALERT: Connection failed |", "loopback_redirect_uri")]
 		public void FailedSignIn_AlertsAndReturnsToTab31(string type, string password, string alert, string logged)
 		{
 			using (var store = new EwsStore((Address, Password)))
 			{
-				string output = Run(store, type, password, false, "wait TabView Tab31", "show");
+				var failed = AppDriver.Upload(type, Address, password, false).Concat(new[] { "wait TabView Tab31", "show" });
+				string output = password == null ? Run(store, type, null, false, "wait TabView Tab31", "show")
+					: Run(store, "Outlook.com", Password, false, new[] { "wait StopButton Show Report", "click BackButton", "click BackButton" }.Concat(failed).ToArray());
 				Assert.Contains(alert, output);
 				Assert.StartsWith(" \"" + Constants.PRODUCTNAMEDEMO + "\"\ntab: Tab31\n", AppDriver.LastShow(output));
-				Assert.Empty(store.Messages(Address));
+				Assert.Equal(password == null ? 0 : Mails.Length + 1, store.Messages(Address).Count());
 				if (logged != null)
 				{
 					Assert.Contains(logged, File.ReadAllText(Path.Combine(home, "Desktop", "TalsaTix", Constants.PRODUCTNAMEDIR, Constants.PRODUCTNAMEDIR + "ErrorLog.txt")));

@@ -1,4 +1,5 @@
 using System.Text;
+using System.Text.RegularExpressions;
 using MimeKit;
 using MsgReader.Outlook;
 using PdfSharp.Pdf;
@@ -13,6 +14,13 @@ namespace MacMBoxExport.Tests
 	{
 		const string DateTimeFromSubject = "Date Time_From_Subject";
 		static readonly MimeMessage[] Mails = TestMail.Three();
+		// The plain message's body has three lines, which each text type keeps as lines.
+		static readonly string[] Lines = { "Hello Bob,", "the numbers are attached.", "Regards" };
+
+		static MessageExportTests()
+		{
+			((TextPart)Mails[0].Body).Text = string.Join("\n", Lines);
+		}
 
 		[Theory]
 		[InlineData("EML", null)]
@@ -34,7 +42,7 @@ namespace MacMBoxExport.Tests
 				Assert.Equal(Mails[i].Subject, m.Subject);
 				Assert.Equal(Mails[i].From.ToString(), m.From.ToString());
 				Assert.Equal(Mails[i].Date, m.Date);
-				Assert.Contains(Body(i), m.TextBody ?? m.HtmlBody);
+				Assert.Contains(Body(i), (m.TextBody ?? m.HtmlBody).ReplaceLineEndings("\n"));
 				Assert.Equal(i == 2 ? "note.txt" : null, m.Attachments.OfType<MimePart>().SingleOrDefault()?.FileName);
 				if (i == 2)
 				{
@@ -54,7 +62,7 @@ namespace MacMBoxExport.Tests
 					Assert.Equal(Mails[i].Subject, m.Subject);
 					Assert.Equal(Mails[i].From.Mailboxes.First().Address, m.Sender.Email);
 					Assert.Equal(Mails[i].Date.UtcDateTime, m.SentOn.Value.UtcDateTime);
-					Assert.Contains(Body(i), m.BodyText + m.BodyHtml);
+					Assert.Contains(Body(i), (m.BodyText + m.BodyHtml).ReplaceLineEndings("\n"));
 					var attachments = m.Attachments.OfType<Storage.Attachment>().ToList();
 					Assert.Equal(i == 2 ? 1 : 0, attachments.Count);
 					if (i == 2)
@@ -82,7 +90,10 @@ namespace MacMBoxExport.Tests
 				Assert.Contains("Subject : " + Mails[i].Subject, text);
 				Assert.Contains("From : " + Mails[i].From.Mailboxes.First().Address, text);
 				Assert.Contains("Date : " + Mails[i].Date.LocalDateTime, text);
-				Assert.Contains(Body(i), text);
+				// Each line of the plain body on a line of its own (HTML tags and RTF's \par aside).
+				string[] lines = text.ReplaceLineEndings("\n").Split('\n').Select(l => Regex.Replace(l, @"<[^>]*>|\\par$", "")).ToArray();
+				Assert.All(i == 0 ? Lines : new string[0], l => Assert.Contains(l, lines));
+				Assert.Contains(i == 0 ? Lines[0] : Body(i), text);
 				Assert.Equal(i == 2, text.Contains("Attachment : note.txt"));
 			}
 			Assert.Equal("attached text", File.ReadAllText(Path.Combine(Path.GetDirectoryName(files[0]), "Attachments", "note.txt")));
@@ -101,7 +112,8 @@ namespace MacMBoxExport.Tests
 					Assert.Contains("Subject : " + Mails[i].Subject, text);
 					Assert.Contains("From : " + Mails[i].From.Mailboxes.First().Address, text);
 					Assert.Contains("Date : " + Mails[i].Date.LocalDateTime, text);
-					Assert.Contains(Body(i), text);
+					// Each line of the plain body drawn as a string of its own.
+					Assert.All(i == 0 ? Lines.Select(l => "(" + l + ")") : new[] { Body(i) }, l => Assert.Contains(l, text));
 					Assert.Contains("www.talsatix.com", text);
 					PdfArray names = pdf.Internals.Catalog.Elements.GetDictionary("/Names")?.Elements.GetDictionary("/EmbeddedFiles")?.Elements.GetArray("/Names");
 					Assert.Equal(i == 2 ? 2 : 0, names?.Elements.Count ?? 0);

@@ -61,8 +61,8 @@ namespace MacMBoxExport.Tests
 			Assert.Equal("0 off Files,1 off b.mbox,2 off Root,3 off b.mbox", Tree(output, 0));
 		}
 
-		[Fact]
-		public void Scan_StopsOnTab2Stop_EvenAtOnce()
+		// An mbox of 5,000 small mails, which takes a while to scan.
+		string BigMbox()
 		{
 			string big = Path.Combine(home, "big.mbox");
 			var text = new StringBuilder();
@@ -71,6 +71,13 @@ namespace MacMBoxExport.Tests
 				text.Append("From a@example.com Mon May  6 09:00:00 2024\nFrom: a@example.com\nSubject: M" + i + "\n\nBody " + i + "\n\n");
 			}
 			File.WriteAllText(big, text.ToString());
+			return big;
+		}
+
+		[Fact]
+		public void Scan_StopsOnTab2Stop_EvenAtOnce()
+		{
+			string big = BigMbox();
 			string b = TestMail.WriteMbox(Path.Combine(home, "b.mbox"), TestMail.Plain("Hello B"));
 			// The first scan shows the busy cursor and the file it reads until it is stopped; after
 			// Back, a Stop at once stops the new scan too.
@@ -82,6 +89,21 @@ namespace MacMBoxExport.Tests
 			Assert.Equal(("progress 0 running", "button \"Next\" disabled"), (shows[0]["Tab2WaitCursor"], shows[0]["NextButton"]));
 			Assert.Equal("0 off Files|0 off Files", Tree(output, 1) + "|" + Tree(output, 2));
 			Assert.Equal((false, "button \"Next\" enabled"), (shows[2].ContainsKey("Tab2WaitCursor"), shows[2]["NextButton"]));
+		}
+
+		// A scan stopped in big.mbox keeps b.mbox; each later export writes its mail, the second too.
+		[Fact]
+		public void StoppedScan_EachLaterExportWritesWhatTheTreeHolds()
+		{
+			string b = TestMail.WriteMbox(Path.Combine(home, "b.mbox"), TestMail.Plain("Hello B"), TestMail.Plain("Hello C"));
+			string big = BigMbox();
+			string[] dest = { Directory.CreateDirectory(Path.Combine(home, "dest1")).FullName, Directory.CreateDirectory(Path.Combine(home, "dest2")).FullName };
+			var commands = new[] { "click Tab1AddFiles", b, big, "", "click NextButton", "wait Tab2WaitMessage " + big, "click Tab2StopButton", "Ok",
+				"wait Tab2WaitMessage2 File(s) scanning is stopped", "click Tab2OutlineView 1", "show", "click NextButton" }
+				.Concat(AppDriver.ExportTo("EML", dest[0])).Concat(new[] { "click BackButton", "click BackButton" }).Concat(AppDriver.ExportTo("EML", dest[1]));
+			string output = AppDriver.Run(home, commands, null, TimeSpan.FromMinutes(2));
+			Assert.Equal("0 off Files,1 on b.mbox,2 on Root,3 on b.mbox", Tree(output, 0));
+			Assert.All(dest, d => Assert.Equal(2, Directory.GetFiles(d, "*.eml", SearchOption.AllDirectories).Length));
 		}
 
 		// Ticking a.mbox ticks its folders, unticking clears them; with nothing ticked Next alerts;
