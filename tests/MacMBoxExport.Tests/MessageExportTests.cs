@@ -92,8 +92,14 @@ namespace MacMBoxExport.Tests
 				Assert.Contains("Date : " + Mails[i].Date.LocalDateTime, text);
 				// Each line of the plain body on a line of its own (HTML tags and RTF's \par aside).
 				string[] lines = text.ReplaceLineEndings("\n").Split('\n').Select(l => Regex.Replace(l, @"<[^>]*>|\\par$", "")).ToArray();
-				Assert.All(i == 0 ? Lines : new string[0], l => Assert.Contains(l, lines));
-				Assert.Contains(i == 0 ? Lines[0] : Body(i), text);
+				if (i == 0)
+				{
+					Assert.All(Lines, l => Assert.Contains(l, lines));
+				}
+				else
+				{
+					Assert.Contains(Body(i), text);
+				}
 				Assert.Equal(i == 2, text.Contains("Attachment : note.txt"));
 			}
 			Assert.Equal("attached text", File.ReadAllText(Path.Combine(Path.GetDirectoryName(files[0]), "Attachments", "note.txt")));
