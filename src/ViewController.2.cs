@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Runtime.InteropServices;
 using System.Collections.Generic;
+using System.Linq;
 using System.Threading;
 using System.ComponentModel;
 using System.Net.Mail;
@@ -118,16 +119,36 @@ namespace MacMBoxExport
                             string error = string.Format("{0} exception caught", e);
                             Log.WriteErrorLog(" " + error + " in VC.Thread02");
                             
-                            NSAlert objNSAlert = new NSAlert()
+                            // The alert and the UI reset are posted to the main thread, as on
+                            // the IMAP failure paths; returning ends the worker before any file
+                            // is processed.
+                            BeginInvokeOnMainThread(() =>
                             {
-                                AlertStyle = NSAlertStyle.Warning,
-                                Icon = NSImage.ImageNamed(NSImageName.Caution),
-                                MessageText = "Error in creating pst file."
-                            };
-                            
-                            objNSAlert.RunModal();
-                            // Returning here ends the worker before any file is processed. None of
-                            // the UI reset calls used by the IMAP failure paths run on this path.
+                                NSAlert objNSAlert = new NSAlert()
+                                {
+                                    AlertStyle = NSAlertStyle.Warning,
+                                    Icon = NSImage.ImageNamed(NSImageName.Caution),
+                                    MessageText = "Error in creating pst file."
+                                };
+
+                                objNSAlert.RunModal();
+                            });
+                            BeginInvokeOnMainThread(() =>
+                            {
+                                HideFirstProgressBar();
+                            });
+                            BeginInvokeOnMainThread(() =>
+                            {
+                                ShowXButton();
+                            });
+                            BeginInvokeOnMainThread(() =>
+                            {
+                                EnableTab4BackButton();
+                            });
+                            BeginInvokeOnMainThread(() =>
+                            {
+                                BackButtonClick(null);
+                            });
                             return;
                         }
                     }
@@ -844,12 +865,10 @@ namespace MacMBoxExport
                                                                 {
                                                                     MboxErrorAlert();
                                                                 });
-                                                                iFileCount++;
-                                                                iFileCountForDispaly++;
                                                                 // This continue sits inside the per-level for loop,
                                                                 // so it moves on to the next directory level, not to
-                                                                // the next file. The display and file counters still
-                                                                // advance on every level that fails.
+                                                                // the next file; the file counters advance once, at
+                                                                // the end of the file.
                                                                 continue;
                                                             }
                                                         }
@@ -864,11 +883,8 @@ namespace MacMBoxExport
                                                     string error = string.Format("{0} exception caught", e);
                                                     Log.WriteErrorLog(" " + error + " in VC.Thread0210");
                                                     
-                                                    iFileCount++;
-                                                    iFileCountForDispaly++;
                                                     // As above, this continue advances the
-                                                    // directory-level loop, and each failing level adds
-                                                    // to both counters.
+                                                    // directory-level loop.
                                                     continue;
                                                 }
 
@@ -883,12 +899,10 @@ namespace MacMBoxExport
                                     string error = string.Format("{0} exception caught", e);
                                     Log.WriteErrorLog(" " + error + " in VC.Thread02011");
 
-                                    iFileCount++;
-                                    iFileCountForDispaly++;
-                                    // This skips the rest of the current file's processing. The
-                                    // file gets no status update, no log block and no writer
-                                    // cleanup in this pass.
-                                    continue;
+                                    // This skips the reading of the current file. The end of the
+                                    // file still runs: the counters advance, the file is marked
+                                    // "Failed" and its writer is released.
+                                    goto FileEnd;
                                 }
 
 
@@ -1367,12 +1381,14 @@ namespace MacMBoxExport
                                         {
                                             if (CreateMKIMAPFolder(ref destFolderPathOst, imapClientMK) == 1)
                                             {
-                                                if (imapClient.Delimiter == ".")
+                                                // The MailKit login leaves the other client
+                                                // unconnected, so its own delimiter and folders are read.
+                                                if (strDelimeter == ".")
                                                 {
                                                     
                                                     destFolderPathOst = "MU";
                                                     int i = 1;
-                                                    while (imapClient.ExistFolder(destFolderPathOst))
+                                                    while (imapClientMK.GetFolder(imapClientMK.PersonalNamespaces[0]).GetSubfolders(false).Any(f => f.Name == destFolderPathOst))
                                                     {
                                                         if (i > 1000)
                                                         {
@@ -1530,6 +1546,13 @@ namespace MacMBoxExport
                                         pstFilePath = destFolderPathOst + "/" + typedFileName + "_" + iOfNum.ToString() + ".pst";
                                         iOfNum++;
                                     }
+                                    // The previous file's store is closed before the next one
+                                    // takes its place.
+                                    if (pstPStore != null)
+                                    {
+                                        pstPStore.Dispose();
+                                        pstPStore = null;
+                                    }
                                     pstPStore = Aspose.Email.Storage.Pst.PersonalStorage.Create(pstFilePath, FileFormatVersion.Unicode);
                                     rootfolder = pstPStore.RootFolder;
                                     pstPStore.Store.ChangeDisplayName(strDate + "_" + typedFileName);
@@ -1585,10 +1608,9 @@ namespace MacMBoxExport
                             {
                                 string error = string.Format("{0} exception caught", e);
                                 Log.WriteErrorLog(" " + error + " in VC.Thread03");
-                                // A failure while creating or locating the PST target skips
-                                // straight to the next file, with no status or count update for
-                                // this one.
-                                continue;
+                                // A failure while creating or locating the PST target skips the
+                                // reading of this file; its end marks it "Failed".
+                                goto FileEnd;
                             }
                         }
                         else if (iExportType != (int)EXPORTTYPE.IMAP && iExportType != (int)EXPORTTYPE.GMAIL && iExportType != (int)EXPORTTYPE.YAHOO && iExportType != (int)EXPORTTYPE.AOL && iExportType != (int)EXPORTTYPE.GODADDY && iExportType != (int)EXPORTTYPE.THUNDERBIRD)
@@ -1703,6 +1725,7 @@ namespace MacMBoxExport
                             ReadFolderStructure(iExportType, fInfoReadRoot, pstPStore, rootfolder,
                                 destFolderPathOst, "", "", selectedFoldersListForCurrentFile, oReadPersonSt,
                                 listCount, isOST, ref mboxrdStorageWriter);
+                            oReadPersonSt.Dispose();
 
                             try
                             {
@@ -1736,6 +1759,7 @@ namespace MacMBoxExport
                             Log.WriteErrorLog(" " + error + " in VC.Thread05001");
                         }
 
+                    FileEnd:
                         listCount++;
                         if (StopFlag == true)
                             ExportedStatusList[iFileCount] = "aborted";
@@ -1846,8 +1870,8 @@ namespace MacMBoxExport
                         }
                     }
                     // These steps must run in this order: rename the contacts file, pack the
-                    // staging tree into the archive, then delete the staging tree. Each step
-                    // swallows its own errors, so a failed pack still deletes "Local".
+                    // staging tree into the archive, then delete the staging tree. A failed pack
+                    // keeps "Local" and ends the run in the error path.
                     if (iExportType == (int)EXPORTTYPE.OLM)
                     {
                         try
@@ -1860,15 +1884,17 @@ namespace MacMBoxExport
                         { }
                         try
                         {
-                            // hh is the 12-hour clock, so morning and evening runs in the same
-                            // minute slot produce the same name.
-                            string strFileDate = DateTime.Now.ToString("dd-MM-yyyy hh-mm");
+                            string strFileDate = DateTime.Now.ToString("dd-MM-yyyy HH-mm");
                             string olmFileName = "Outlook for Mac Archive_" + strFileDate + ".olm";
                             string opFile = strDestFilePath + "/" + olmFileName;
                             CreateOLMFile(strDestFilePath, (opFile));
                         }
-                        catch
-                        { }
+                        catch (System.Exception e)
+                        {
+                            string error = string.Format("{0} exception caught", e);
+                            Log.WriteErrorLog(" " + error + " in VC.Thread0602");
+                            throw;
+                        }
                         try
                         {
                             System.IO.Directory.Delete(strDestFilePath + "/" + "Local", true);
@@ -1904,10 +1930,13 @@ namespace MacMBoxExport
                     // that logged in through MailKit.
                     if (iExportType == (int)EXPORTTYPE.IMAP || iExportType == (int)EXPORTTYPE.GMAIL || iExportType == (int)EXPORTTYPE.YAHOO || iExportType == (int)EXPORTTYPE.AOL || iExportType == (int)EXPORTTYPE.GODADDY)
                     {
-                        imapClient.Dispose();
+                        // When the client could not be made, MailKit did the work and there is
+                        // none to dispose.
+                        if (imapClient != null)
+                            imapClient.Dispose();
                     }
                     // The PST is disposed after the loop. In per-file mode the variable holds only
-                    // the last store created.
+                    // the last store created; the earlier ones were disposed as the next was made.
                     if (pstPStore != null)
                     {
                         pstPStore.Dispose();

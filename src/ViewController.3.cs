@@ -336,9 +336,8 @@ namespace MacMBoxExport
                             iTotEmailInSourceFile = 0;
                             iTotContactInSourceFile = 0;
                             iTotCalendarInSourceFile = 0;
-                            // pstReader is opened here but never disposed in this loop, so the
-                            // source file stays open until collected.
                             ReadFolderStructureEWS(iExportType, fr, pstReaderSaveEML, fi, strActualRootFolder, "", "", folderNameList, pstReader, iIOSTFileCount, iFun, eFolInfo, clientRootFol, strRootUri);
+                            pstReader.Dispose();
                             try
                             {
                                 // Closes the iCalendar file left open by calendar export;
@@ -626,6 +625,9 @@ namespace MacMBoxExport
                     }
                 }
                 catch {
+                    // A body that cannot be read still takes its three columns.
+                    csvWriter.WriteField(" ");
+                    csvWriter.WriteField(" ");
                     csvWriter.WriteField(" ");
                 }
                 try
@@ -771,8 +773,7 @@ namespace MacMBoxExport
                 if (mailMessages.Subject.ToString().Length > 0)
                 {
                     subject = mailMessages.Subject.ToString();
-                    // The Trim result is discarded, so spaces at the ends are kept.
-                    subject.Trim();
+                    subject = subject.Trim();
                     subject = subject.Replace(':', '_');
                     subject = subject.Replace('*', '_');
                     subject = subject.Replace('?', '_');
@@ -798,7 +799,7 @@ namespace MacMBoxExport
                 if (mailMessages.From.ToString().Length > 0)
                 {
                     from = mailMessages.From.ToString();
-                    from.Trim();
+                    from = from.Trim();
                     from = from.Replace(':', '_');
                     from = from.Replace('*', '_');
                     from = from.Replace('?', '_');

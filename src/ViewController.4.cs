@@ -1759,7 +1759,7 @@ namespace MacMBoxExport
 														string strName = "";
 
 														if (con1 != null) {
-															strName = con1.NameInfo.DisplayName;
+															strName = con1.NameInfo.DisplayName.Replace ('/', '_');
 															if (strName.Length <= 0) {
 																strName = "Contact";
 															}
@@ -2371,7 +2371,7 @@ namespace MacMBoxExport
 														var message = String.Format ("{0} exception caught", e);
 														Log.WriteErrorLog (" " + message + " in RFS.07605");
 														if(mboxrdStorageWriterTB1!=null){
-															mboxrdStorageWriterTB.Dispose ();
+															mboxrdStorageWriterTB1.Dispose ();
 														}
 													}
 
@@ -2408,11 +2408,14 @@ namespace MacMBoxExport
 																iTotCalendarConverted++;
 																TotCalendarCountList [fileIndex] = iTotCalendarConverted;
 																Tab4ItemStatusUpdateStr = "Calendar-" + tivcmsg.Subject;
-															} catch {
-
+															} catch (Exception e) {
+																var message = String.Format ("{0} exception caught", e);
+																Log.WriteErrorLog (" " + message + " in RFS.07608");
 															}
 														}
-													} catch {
+													} catch (Exception e) {
+														var message = String.Format ("{0} exception caught", e);
+														Log.WriteErrorLog (" " + message + " in RFS.07609");
 													}
 												} else {
 													if (folderInfo.ContainerClass == "IPF.Contact") {

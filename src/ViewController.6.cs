@@ -926,6 +926,8 @@ namespace MacMBoxExport
             {
                 string errorString = string.Format("{0} exception caught", ex);
                 Log.WriteErrorLog(" " + errorString + " COF011");
+                // The caller keeps the staging tree and reports the run as failed.
+                throw;
             }
         }
     }

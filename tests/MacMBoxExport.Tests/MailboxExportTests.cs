@@ -61,12 +61,7 @@ namespace MacMBoxExport.Tests
 		[Fact]
 		public void ThunderbirdWritesAnSbdTreeIntoTheDefaultProfile()
 		{
-			string tb = Path.Combine(home, ".thunderbird");
-			string local = Path.Combine(tb, "xyz.default", "Mail", "Local Folders");
-			Directory.CreateDirectory(local);
-			Directory.CreateDirectory(Path.Combine(tb, "abc.other", "Mail", "Local Folders"));
-			File.WriteAllText(Path.Combine(tb, "profiles.ini"), "[General]\nStartWithLastProfile=1\n\n[Profile1]\nName=other\nIsRelative=1\nPath=abc.other\n\n" +
-				"[Profile0]\nName=default\nIsRelative=1\nPath=xyz.default\nDefault=1\n");
+			string local = Profile();
 			Export("Thunderbird");
 			string top = Path.GetFileName(Assert.Single(Directory.GetFiles(local)));
 			Assert.StartsWith("TalsaTix_", top);
@@ -75,6 +70,23 @@ namespace MacMBoxExport.Tests
 			Assert.Equal(files.Select(f => top + f).OrderBy(f => f), Directory.GetFiles(local, "*", SearchOption.AllDirectories).Select(f => Path.GetRelativePath(local, f)).OrderBy(f => f));
 			TestMail.AssertSame(FirstMails, ReadMbox(Path.Combine(local, top + files[3])));
 			TestMail.AssertSame(SecondMails, ReadMbox(Path.Combine(local, top + files[7])));
+		}
+
+		// A Thunderbird tree as the source ("Inbox" beside "Inbox.sbd/Sub"): the output's Inbox.sbd is
+		// a folder, so Sub's empty level file cannot be made there; each source still exports once.
+		[Fact]
+		public void ThunderbirdTakesAThunderbirdTree()
+		{
+			string local = Profile();
+			string tree = Path.Combine(home, "in", "tree");
+			TestMail.WriteMbox(Path.Combine(tree, "Inbox"), FirstMails);
+			TestMail.WriteMbox(Path.Combine(tree, "Inbox.sbd", "Sub"), SecondMails);
+			string output = AppDriver.Run(home, AppDriver.Scan(new[] { tree }, 0).Concat(AppDriver.ExportTo("Thunderbird", null)));
+			Assert.Contains("ALERT: Conversion completed successfully", output);
+			Assert.Contains("Tab4Table[0]: \"Inbox\" | \"3\" | \"0\" | \"0\" | \"0\" | \"Complete\"", output);
+			Assert.Contains("Tab4Table[1]: \"Sub\" | \"2\" | \"0\" | \"0\" | \"0\" | \"Complete\"", output);
+			string top = Assert.Single(Directory.GetDirectories(local));
+			TestMail.AssertSame(SecondMails, ReadMbox(Path.Combine(top, "Inbox.sbd.sbd/Sub.sbd/Root.sbd/Sub")));
 		}
 
 		[Fact]
@@ -113,6 +125,19 @@ namespace MacMBoxExport.Tests
 			}
 		}
 
+		// A destination that takes no files (/proc): the one PST of the run alerts and goes back to
+		// Tab31; one PST a source marks each source Failed; an OLM that cannot be packed fails the run.
+		[Theory]
+		[InlineData("PST", "wait TabView Tab31", "ALERT: Error in creating pst file. |", "tab: Tab31")]
+		[InlineData("PST", "wait StopButton Show Report", "Tab4Table[0]: \"first.mbox\" | \"0\" | \"0\" | \"0\" | \"0\" | \"Failed\"", "Tab4Table[1]: \"second.mbox\" | \"0\" | \"0\" | \"0\" | \"0\" | \"Failed\"", "click CheckPST1")]
+		[InlineData("OLM", "wait StopButton Show Report", "ALERT: Conversion failed |", "tab: Tab4")]
+		public void UnwritableDestinationFails(string type, string wait, string expected, string expected2, params string[] options)
+		{
+			string output = Run(options.Prepend("pick PopupExportType " + type).Concat(new[] { "click Tab3Box2DestBrowseButton", "/proc", "", "click NextButton", "click NextButton", wait, "show" }).ToArray());
+			Assert.Contains(expected, output);
+			Assert.Contains(expected2, AppDriver.LastShow(output));
+		}
+
 		// Scans the two sources, ticks everything, picks the type (then the options) and, but for
 		// Thunderbird, browses to <home>/out; returns the run's dated folder.
 		string Export(string type, params string[] options)
@@ -131,6 +156,18 @@ namespace MacMBoxExport.Tests
 			string first = TestMail.WriteMbox(Path.Combine(home, "in", "first.mbox"), FirstMails.Concat(Contacts).ToArray());
 			TestMail.WriteMbox(Path.Combine(home, "in", "folder", "sub", "second.mbox"), SecondMails);
 			return AppDriver.Run(home, AppDriver.Scan(new[] { first, Path.Combine(home, "in", "folder") }, 0).Concat(then));
+		}
+
+		// A Thunderbird profile whose default holds the Local Folders that are returned.
+		string Profile()
+		{
+			string tb = Path.Combine(home, ".thunderbird");
+			string local = Path.Combine(tb, "xyz.default", "Mail", "Local Folders");
+			Directory.CreateDirectory(local);
+			Directory.CreateDirectory(Path.Combine(tb, "abc.other", "Mail", "Local Folders"));
+			File.WriteAllText(Path.Combine(tb, "profiles.ini"), "[General]\nStartWithLastProfile=1\n\n[Profile1]\nName=other\nIsRelative=1\nPath=abc.other\n\n" +
+				"[Profile0]\nName=default\nIsRelative=1\nPath=xyz.default\nDefault=1\n");
+			return local;
 		}
 
 		// Each folder that holds items, by path in the PST (after its file's path), as "<class>: <subjects>".
