@@ -239,24 +239,16 @@ namespace MacMBoxExport
                                     // existence check avoids a duplicate-folder error on rerun.
                                     if (!bDefaultFolder)
                                     {
-                                        if (!clientRootFol.FolderExists(strRootUri, strActualRootFolder))
+                                        if (!clientRootFol.FolderExists(strRootUri, strActualRootFolder, out RootFolderEWS))
                                         {
                                             RootFolderEWS = clientRootFol.CreateFolder(strRootUri, strActualRootFolder);
-                                        }
-                                        else
-                                        {
-                                            RootFolderEWS = clientRootFol.GetFolderInfo(strActualRootFolder);
                                         }
                                     }
                                     else
                                     {
-                                        if (!clientRootFol.FolderExists(strRootUri, strInputListFinRoot))
+                                        if (!clientRootFol.FolderExists(strRootUri, strInputListFinRoot, out RootFolderEWS))
                                         {
                                             RootFolderEWS = clientRootFol.CreateFolder(strRootUri, strInputListFinRoot);
-                                        }
-                                        else
-                                        {
-                                            RootFolderEWS = clientRootFol.GetFolderInfo(strInputListFinRoot);
                                         }
                                     }
                                 }
@@ -288,24 +280,16 @@ namespace MacMBoxExport
                                 {
                                     if (!bDefaultFolder)
                                     {
-                                        if (!clientRootFol.FolderExists(strRootUri, strActualRootFolder))
+                                        if (!clientRootFol.FolderExists(strRootUri, strActualRootFolder, out RootFolderEWS))
                                         {
                                             RootFolderEWS = clientRootFol.CreateFolder(strRootUri, strActualRootFolder);
-                                        }
-                                        else
-                                        {
-                                            RootFolderEWS = clientRootFol.GetFolderInfo(strActualRootFolder);
                                         }
                                     }
                                     else
                                     {
-                                        if (!clientRootFol.FolderExists(strRootUri, strCurrRootFolderFile))
+                                        if (!clientRootFol.FolderExists(strRootUri, strCurrRootFolderFile, out RootFolderEWS))
                                         {
                                             RootFolderEWS = clientRootFol.CreateFolder(strRootUri, strCurrRootFolderFile);
-                                        }
-                                        else
-                                        {
-                                            RootFolderEWS = clientRootFol.GetFolderInfo(strCurrRootFolderFile);
                                         }
                                     }
                                 }

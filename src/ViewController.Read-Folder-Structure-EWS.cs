@@ -150,16 +150,12 @@ namespace MacMBoxExport {
                             // rootUri by display name only, so the tree is flattened. Otherwise
                             // the full accumulated path is used.
                             if (!bDefaultFolder) {
-                                if (!eWSClient.FolderExists(rootUri, folderPath)) {
+                                if (!eWSClient.FolderExists(rootUri, folderPath, out exchangeFolderInfo)) {
                                     exchangeFolderInfo = eWSClient.CreateFolder(folderPath); //EWS create folder;
-                                } else {
-                                    exchangeFolderInfo = eWSClient.GetFolderInfo(folderPath);
                                 }
                             } else {
-                                if (!eWSClient.FolderExists(rootUri, strTem)) {
+                                if (!eWSClient.FolderExists(rootUri, strTem, out exchangeFolderInfo)) {
                                     exchangeFolderInfo = eWSClient.CreateFolder(rootUri, strTem); //EWS create folder;
-                                } else {
-                                    exchangeFolderInfo = eWSClient.GetFolderInfo(strTem);
                                 }
                             }
                         }

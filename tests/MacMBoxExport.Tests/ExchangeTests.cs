@@ -13,7 +13,8 @@ namespace MacMBoxExport.Tests
 		readonly string home = AppDriver.NewTempFolder("ews");
 
 		// Each message lands as an .eml in <dated root>/<file>/Root/<folder>, or with the default
-		// folders option in a folder named only after the source folder.
+		// folders option in a folder named only after the source folder. Uploaded twice, the second
+		// upload adds to the folders that the first made (the dated root is the same within a minute).
 		[Theory]
 		[InlineData(false)]
 		[InlineData(true)]
@@ -21,14 +22,16 @@ namespace MacMBoxExport.Tests
 		{
 			using (var store = new EwsStore((Address, Password)))
 			{
-				string output = Run(store, "Outlook.com", Password, defaultFolders, "wait StopButton Show Report");
-				Assert.Contains("ALERT: Conversion completed successfully", output);
-				var got = store.Messages(Address).Select(m => m.Folder.Replace('\\', '/') + ": " + MimeMessage.Load(m.File).Subject).Order().ToList();
-				string prefix = defaultFolders ? "" : got[0].Substring(0, got[0].IndexOf("a/Root/"));
-				Assert.StartsWith(defaultFolders ? "" : "TalsaTix_", prefix);
-				string a = defaultFolders ? "a.mbox" : prefix + "a/Root/a.mbox", b = defaultFolders ? "b.mbox" : prefix + "b/Root/b.mbox";
-				var expected = Mails.Select(m => a + ": " + m.Subject).Append(b + ": " + Beta.Subject).Order();
-				Assert.Equal(expected, got);
+				var again = new[] { "wait StopButton Show Report", "click BackButton", "click BackButton" }.Concat(AppDriver.Upload("Outlook.com", Address, Password, false));
+				string output = Run(store, "Outlook.com", Password, defaultFolders, again.Append("wait StopButton Show Report").ToArray());
+				Assert.Equal(2, output.Split("ALERT: Conversion completed successfully").Length - 1);
+				var got = store.Messages(Address).Select(m => m.Folder.Replace('\\', '/') + ": " + MimeMessage.Load(m.File).Subject).ToList();
+				Assert.All(got, g => Assert.StartsWith(defaultFolders ? "" : "TalsaTix_", g));
+				// Without the default folders, each entry is taken from its file's folder on ("a/Root/...").
+				got = got.Select(g => defaultFolders ? g : g.Substring(g.IndexOf("/Root/") - 1)).Order().ToList();
+				string a = defaultFolders ? "a.mbox" : "a/Root/a.mbox", b = defaultFolders ? "b.mbox" : "b/Root/b.mbox";
+				var expected = Mails.Select(m => a + ": " + m.Subject).Append(b + ": " + Beta.Subject);
+				Assert.Equal(expected.Concat(expected).Order(), got);
 			}
 		}
 

@@ -27,6 +27,7 @@ namespace Aspose.Email.Clients.Exchange.WebService
 		bool UseSlashAsFolderSeparator { get; set; }
 		ExchangeMailboxInfo GetMailboxInfo(string mailboxAddress);
 		bool FolderExists(string parentFolderUri, string folderName);
+		bool FolderExists(string parentFolderUri, string folderName, out ExchangeFolderInfo folder);
 		ExchangeFolderInfo CreateFolder(string parentFolderUri, string folderName);
 		ExchangeFolderInfo CreateFolder(string folderName);
 		ExchangeFolderInfo GetFolderInfo(string folderUri);
@@ -74,6 +75,13 @@ namespace Aspose.Email.Clients.Exchange.WebService
 				return Directory.Exists(Path.Combine(Resolve(parentFolderUri), folderName.TrimStart('/')));
 			}
 
+			public bool FolderExists(string parentFolderUri, string folderName, out ExchangeFolderInfo folder)
+			{
+				string path = Path.Combine(Resolve(parentFolderUri), folderName.TrimStart('/'));
+				folder = Directory.Exists(path) ? new ExchangeFolderInfo { Uri = path } : null;
+				return folder != null;
+			}
+
 			public ExchangeFolderInfo CreateFolder(string parentFolderUri, string folderName)
 			{
 				string path = Path.Combine(Resolve(parentFolderUri), folderName.TrimStart('/'));
@@ -102,15 +110,14 @@ namespace Aspose.Email.Clients.Exchange.WebService
 				return file;
 			}
 
-			// A folder Uri is its directory path; a folder path relative to the mailbox root is taken too.
+			// A folder Uri is its directory path; a folder name or path is no Uri, as on the server.
 			string Resolve(string uri)
 			{
 				if (uri == null)
 					throw new ArgumentNullException(nameof(uri));
-				string path = uri.StartsWith(root, StringComparison.Ordinal) ? uri : Path.Combine(root, uri.TrimStart('/'));
-				if (!Directory.Exists(path))
+				if (!uri.StartsWith(root, StringComparison.Ordinal) || !Directory.Exists(uri))
 					throw new DirectoryNotFoundException("The specified folder could not be found in the store: " + uri);
-				return path;
+				return uri;
 			}
 		}
 	}
