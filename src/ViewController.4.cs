@@ -540,6 +540,7 @@ namespace MacMBoxExport
 
 										MemoryStream msmsg = new MemoryStream ();
 										msg.Save (msmsg);
+										msmsg.Position = 0;
 										tivcmsg = MailMessage.Load (msmsg);
 
 

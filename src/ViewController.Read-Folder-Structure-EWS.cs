@@ -272,6 +272,7 @@ namespace MacMBoxExport {
                                         mapiMessage = pst.ExtractMessage(messageInfo);
                                         MemoryStream memoryStreamEml = new MemoryStream();
                                         mapiMessage.Save(memoryStreamEml);
+                                        memoryStreamEml.Position = 0;
                                         message = MailMessage.Load(memoryStreamEml);
                                         // The attachment filters look at the outer message, before
                                         // any attached message is unpacked below.

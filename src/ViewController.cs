@@ -19,8 +19,8 @@ namespace MacMBoxExport
 	{
 		/// <summary>
 		/// Signs in to EWS with the mode set by iExportType: 11 uses the stored IMAPEmail and
-		/// IMAPPass, any other value uses interactive Microsoft sign-in. Returns 1 only when Client
-		/// is still null after an exception; otherwise 0, and iAsyncThreadRet is always set to 1.
+		/// IMAPPass, any other value uses interactive Microsoft sign-in. Returns 1 when the mailbox
+		/// info is still missing after an exception; otherwise 0, and iAsyncThreadRet is always set to 1.
 		/// </summary>
 		public async Task<int> Tab2EWS_Login()
 		{
@@ -102,7 +102,7 @@ namespace MacMBoxExport
 			{
 				string text3 = string.Format("{0} exception caught", ex2);
 				Log.WriteErrorLog(" " + text3 + " in VC.T2EWSL.02");
-				if (Client == null)
+				if (mailboxInfo == null)
 				{
 					iAsyncThreadRet = 1;
 					return 1;
