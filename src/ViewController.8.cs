@@ -899,14 +899,6 @@ namespace MacMBoxExport
                         {
                             backgroundWorker.DoWork += new System.ComponentModel.DoWorkEventHandler(bkThreadTab4Next_DoWork);
                         }
-                        // The worker starts here, and the handler returns at once. Anything the
-                        // worker reads must be set above this line, because from here on the
-                        // export runs at the same time as this method.
-                        backgroundWorker.RunWorkerAsync();
-
-
-                    // singleVCFFlag is assigned after RunWorkerAsync, so it runs concurrently with
-                    // the worker that was just started.
                     if (Tab3SingleVCF.State == NSCellStateValue.On)
                         {
                             singleVCFFlag = true;
@@ -915,6 +907,10 @@ namespace MacMBoxExport
                         {
                             singleVCFFlag = false;
                         }
+                        // The worker starts here, and the handler returns at once. Anything the
+                        // worker reads must be set above this line, because from here on the
+                        // export runs at the same time as this method.
+                        backgroundWorker.RunWorkerAsync();
              }
             }
             catch(Exception ev)

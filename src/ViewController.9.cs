@@ -35,6 +35,7 @@ namespace MacMBoxExport
                 this.Tab3Box4TextPort.Hidden = true;
                 this.Tab3Box4EditPort.Hidden = true;
                 this.Tab3DefaultFolder.Hidden = true;
+                Tab3SingleVCF.Hidden = true;
                 // Export types are matched by the visible popup title, so renaming a menu item
                 // changes which branch runs.
                 if (this.PopupExportType.SelectedItem.Title == "PST")
@@ -529,7 +530,7 @@ namespace MacMBoxExport
                         // Each chosen file is opened with the mbox reader before it is added. If
                         // that constructor throws, the catch blocks below show the error, and
                         // files later in the same selection are not added.
-                        new Aspose.Email.Storage.Mbox.MboxrdStorageReader(path, false);
+                        new Aspose.Email.Storage.Mbox.MboxrdStorageReader(path, false).Dispose();
                         // The duplicate check is by exact path, so the same file chosen twice
                         // shows only once.
                         if (!FindFileInInputList(path))

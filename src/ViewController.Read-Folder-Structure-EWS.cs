@@ -509,14 +509,12 @@ namespace MacMBoxExport {
                 }
 
                 if (folderInfo.HasSubFolders) {
-                    // Each child is looked up again by display name before recursing. Siblings
-                    // with the same name resolve to the same folder.
                     foreach (FolderInfo folderInfoTmp in folderInfo.GetSubFolders()) {
                         try {
                             if (StopFlag) {
                                 break;
                             }
-                            FolderInfo subFolderInfo = folderInfo.GetSubFolder(folderInfoTmp.DisplayName);
+                            FolderInfo subFolderInfo = folderInfoTmp;
                             string tempTreePath = strTreePath + "/" + subFolderInfo.DisplayName;
                             // Exclusion is a substring test on the child's tree path, so an entry
                             // also excludes every folder whose path contains it.
@@ -539,8 +537,8 @@ namespace MacMBoxExport {
                             string str000 = string.Format("{0} exception caught", error);
                             Log.WriteErrorLog(" " + str000 + " RFS.080");
                             // After a failure, the child is retried from its enumeration entry
-                            // with this folder's tree path, not the child's.
-                            ReadFolderStructureEWS(iSavingType, folderInfoTmp, pst, folderInfo_Write, folderPath, strTreePath, strCurrentFolder, ListSelectedPath, pst, fileIndex, iFileFlag, exchangeFolderInfo, eWSClient, rootUri);
+                            // with its own tree path.
+                            ReadFolderStructureEWS(iSavingType, folderInfoTmp, pst, folderInfo_Write, folderPath, strTreePath + "/" + folderInfoTmp.DisplayName, strCurrentFolder, ListSelectedPath, pst, fileIndex, iFileFlag, exchangeFolderInfo, eWSClient, rootUri);
                         }
                     }
                 }

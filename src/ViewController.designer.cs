@@ -946,6 +946,7 @@ namespace MacMBoxExport
                 view.Cell.LineBreakMode = NSLineBreakMode.TruncatingTail;
             }
 
+            view.ToolTip = null;
             switch (tableColumn.Title)
             {
                 case "Files":
