@@ -150,16 +150,12 @@ namespace MacMBoxExport {
                             // rootUri by display name only, so the tree is flattened. Otherwise
                             // the full accumulated path is used.
                             if (!bDefaultFolder) {
-                                if (!eWSClient.FolderExists(rootUri, folderPath)) {
+                                if (!eWSClient.FolderExists(rootUri, folderPath, out exchangeFolderInfo)) {
                                     exchangeFolderInfo = eWSClient.CreateFolder(folderPath); //EWS create folder;
-                                } else {
-                                    exchangeFolderInfo = eWSClient.GetFolderInfo(folderPath);
                                 }
                             } else {
-                                if (!eWSClient.FolderExists(rootUri, strTem)) {
+                                if (!eWSClient.FolderExists(rootUri, strTem, out exchangeFolderInfo)) {
                                     exchangeFolderInfo = eWSClient.CreateFolder(rootUri, strTem); //EWS create folder;
-                                } else {
-                                    exchangeFolderInfo = eWSClient.GetFolderInfo(strTem);
                                 }
                             }
                         }
@@ -276,6 +272,7 @@ namespace MacMBoxExport {
                                         mapiMessage = pst.ExtractMessage(messageInfo);
                                         MemoryStream memoryStreamEml = new MemoryStream();
                                         mapiMessage.Save(memoryStreamEml);
+                                        memoryStreamEml.Position = 0;
                                         message = MailMessage.Load(memoryStreamEml);
                                         // The attachment filters look at the outer message, before
                                         // any attached message is unpacked below.
@@ -512,14 +509,12 @@ namespace MacMBoxExport {
                 }
 
                 if (folderInfo.HasSubFolders) {
-                    // Each child is looked up again by display name before recursing. Siblings
-                    // with the same name resolve to the same folder.
                     foreach (FolderInfo folderInfoTmp in folderInfo.GetSubFolders()) {
                         try {
                             if (StopFlag) {
                                 break;
                             }
-                            FolderInfo subFolderInfo = folderInfo.GetSubFolder(folderInfoTmp.DisplayName);
+                            FolderInfo subFolderInfo = folderInfoTmp;
                             string tempTreePath = strTreePath + "/" + subFolderInfo.DisplayName;
                             // Exclusion is a substring test on the child's tree path, so an entry
                             // also excludes every folder whose path contains it.
@@ -542,8 +537,8 @@ namespace MacMBoxExport {
                             string str000 = string.Format("{0} exception caught", error);
                             Log.WriteErrorLog(" " + str000 + " RFS.080");
                             // After a failure, the child is retried from its enumeration entry
-                            // with this folder's tree path, not the child's.
-                            ReadFolderStructureEWS(iSavingType, folderInfoTmp, pst, folderInfo_Write, folderPath, strTreePath, strCurrentFolder, ListSelectedPath, pst, fileIndex, iFileFlag, exchangeFolderInfo, eWSClient, rootUri);
+                            // with its own tree path.
+                            ReadFolderStructureEWS(iSavingType, folderInfoTmp, pst, folderInfo_Write, folderPath, strTreePath + "/" + folderInfoTmp.DisplayName, strCurrentFolder, ListSelectedPath, pst, fileIndex, iFileFlag, exchangeFolderInfo, eWSClient, rootUri);
                         }
                     }
                 }
