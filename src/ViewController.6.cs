@@ -50,7 +50,7 @@ namespace MacMBoxExport
                     {
                         MapiAttachment attachment = (MapiAttachment)attachments[j];
 
-                        if (mapiMessage.BodyHtml.Contains(attachment.DisplayName) == true)
+                        if (mapiMessage.BodyHtml != null && mapiMessage.BodyHtml.Contains(attachment.DisplayName) == true)
                         {
                             try
                             {
@@ -106,7 +106,7 @@ namespace MacMBoxExport
                                         }
                                     }
 
-                                    attachmentStr += "OPFAttachmentContentExtension=" + "\"" + extention + "\"" + " ";
+                                    attachmentStr += "OPFAttachmentContentExtension=" + "\"" + EscapeXmlAttribute(extention) + "\"" + " ";
                                     var attachSize = "E4";
                                     var attachFileSize = attachmentFileSize.ToString(attachSize);
                                     attachmentStr += "OPFAttachmentContentFileSize=" + "\"" + attachFileSize + "\"" + " ";
@@ -117,13 +117,13 @@ namespace MacMBoxExport
                                     }
 
                                     attachmentStr += "OPFAttachmentContentType=" + "\"" + attachment.MimeTag + "\"" + " ";
-                                    attachmentStr += "OPFAttachmentName=" + "\"" + attachmentName + "\"" + " ";
+                                    attachmentStr += "OPFAttachmentName=" + "\"" + EscapeXmlAttribute(attachmentName) + "\"" + " ";
 
                                     string actual_Path = string.Empty;
                                     actual_Path = attachmentPath.Remove(0, strDestFilePath.Length + 1);
                                     actual_Path = actual_Path.Replace("\\", "/");
 
-                                    attachmentStr += "OPFAttachmentURL=" + "\"" + actual_Path + "\"" + "></messageAttachment>";
+                                    attachmentStr += "OPFAttachmentURL=" + "\"" + EscapeXmlAttribute(actual_Path) + "\"" + "></messageAttachment>";
                                     attachmentXML += attachmentStr;
                                 }
                             }
@@ -156,19 +156,19 @@ namespace MacMBoxExport
                                     extention = attachment.Name.Substring(pos + 1);
                                 }
 
-                                attachmentStr += "OPFAttachmentContentExtension=" + "\"" + extention + "\"" + " ";
+                                attachmentStr += "OPFAttachmentContentExtension=" + "\"" + EscapeXmlAttribute(extention) + "\"" + " ";
                                 var attachSize = "E4";
                                 var attachFileSize = attachmentFileSize.ToString(attachSize);
                                 attachmentStr += "OPFAttachmentContentFileSize=" + "\"" + attachFileSize + "\"" + " ";
 
                                 attachmentStr += "OPFAttachmentContentType=" + "\"" + attachment.ContentType.MediaType + "\"" + " ";
-                                attachmentStr += "OPFAttachmentName=" + "\"" + attachment.Name + "\"" + " ";
+                                attachmentStr += "OPFAttachmentName=" + "\"" + EscapeXmlAttribute(attachment.Name) + "\"" + " ";
 
                                 string actual_Path = string.Empty;
                                 actual_Path = attachmentPath.Remove(0, strDestFilePath.Length + 1);
                                 actual_Path = actual_Path.Replace("\\", "/");
 
-                                attachmentStr += "OPFAttachmentURL=" + "\"" + actual_Path + "\"" + "></messageAttachment>";
+                                attachmentStr += "OPFAttachmentURL=" + "\"" + EscapeXmlAttribute(actual_Path) + "\"" + "></messageAttachment>";
                                 attachmentXML += attachmentStr;
                             }
                         }
@@ -256,8 +256,8 @@ namespace MacMBoxExport
 
                     for (int i = 0; i < mailMessage.CC.Count; i++)
                     {
-                        string cc_name = mailMessage.CC[i].User;
-                        string cc_address = mailMessage.CC[i].Address;
+                        string cc_name = EscapeXmlAttribute(mailMessage.CC[i].User);
+                        string cc_address = EscapeXmlAttribute(mailMessage.CC[i].Address);
 
                         ccStr += "<emailAddress xml:space=\"preserve\" ";
                         ccStr += "OPFContactEmailAddressAddress=" + "\"" + cc_address + "\"" + " ";
@@ -300,8 +300,8 @@ namespace MacMBoxExport
 
                     for (int i = 0; i < mailMessage.From.Count; i++)
                     {
-                        string from_name = mailMessage.From[i].User;
-                        string from_address = mailMessage.From[i].Address;
+                        string from_name = EscapeXmlAttribute(mailMessage.From[i].User);
+                        string from_address = EscapeXmlAttribute(mailMessage.From[i].Address);
 
                         fromStr += "<emailAddress xml:space=\"preserve\" ";
                         fromStr += "OPFContactEmailAddressAddress=" + "\"" + from_address + "\"" + " ";
@@ -336,8 +336,8 @@ namespace MacMBoxExport
 
                     for (int i = 0; i < mailMessage.To.Count; i++)
                     {
-                        string to_name = mailMessage.To[i].User;
-                        string to_address = mailMessage.To[i].Address;
+                        string to_name = EscapeXmlAttribute(mailMessage.To[i].User);
+                        string to_address = EscapeXmlAttribute(mailMessage.To[i].Address);
 
                         toStr += "<emailAddress xml:space=\"preserve\" ";
                         toStr += "OPFContactEmailAddressAddress=" + "\"" + to_address + "\"" + " ";
@@ -369,7 +369,7 @@ namespace MacMBoxExport
                     str_convert = str_convert.Remove(insertStartPos, insertEndPos - insertStartPos);
 
                     var copyBodyStr = string.Empty;
-                    copyBodyStr = startFormat + " xml:space=\"preserve\">" + mapiMessage.Subject + endFormat;
+                    copyBodyStr = startFormat + " xml:space=\"preserve\">" + mapiMessage.Subject?.Replace("&", "&amp;").Replace("<", "&lt;").Replace(">", "&gt;") + endFormat;
 
                     str_convert = str_convert.Insert(insertStartPos, copyBodyStr);
                 }
@@ -395,9 +395,7 @@ namespace MacMBoxExport
                     var copyBodyStr = string.Empty;
                     var modDateStr = string.Empty;
 
-                    modDateStr = mapiMessage.DeliveryTime.Year.ToString() + "-" + mapiMessage.DeliveryTime.Month.ToString() + @"-" +
-                            mapiMessage.DeliveryTime.Day.ToString() + @"T" + mapiMessage.DeliveryTime.Hour.ToString() + @":" +
-                            mapiMessage.DeliveryTime.Minute.ToString() + @":" + mapiMessage.DeliveryTime.Second.ToString();
+                    modDateStr = mapiMessage.DeliveryTime.ToString("s");
 
                     copyBodyStr = startFormat + " xml:space=\"preserve\">" + modDateStr + endFormat;
 
@@ -425,9 +423,7 @@ namespace MacMBoxExport
                     var copyBodyStr = string.Empty;
                     var modDateStr = string.Empty;
 
-                    modDateStr = mapiMessage.DeliveryTime.Year.ToString() + "-" + mapiMessage.DeliveryTime.Month.ToString() + @"-" +
-                            mapiMessage.DeliveryTime.Day.ToString() + @"T" + mapiMessage.DeliveryTime.Hour.ToString() + @":" +
-                            mapiMessage.DeliveryTime.Minute.ToString() + @":" + mapiMessage.DeliveryTime.Second.ToString();
+                    modDateStr = mapiMessage.DeliveryTime.ToString("s");
 
                     copyBodyStr = startFormat + " xml:space=\"preserve\">" + modDateStr + endFormat;
 
@@ -455,9 +451,7 @@ namespace MacMBoxExport
                     var copyBodyStr = string.Empty;
                     var modDateStr = string.Empty;
 
-                    modDateStr = mapiMessage.DeliveryTime.Year.ToString() + "-" + mapiMessage.DeliveryTime.Month.ToString() + @"-" +
-                            mapiMessage.DeliveryTime.Day.ToString() + @"T" + mapiMessage.DeliveryTime.Hour.ToString() + @":" +
-                            mapiMessage.DeliveryTime.Minute.ToString() + @":" + mapiMessage.DeliveryTime.Second.ToString();
+                    modDateStr = mailMessage.Date.ToString("s");
 
                     copyBodyStr = startFormat + " xml:space=\"preserve\">" + modDateStr + endFormat;
 
@@ -517,7 +511,16 @@ namespace MacMBoxExport
             {
                 throw new IOException("Invalid attachment file name: " + name);
             }
+            for (int n = 2; File.Exists(path); n++)
+            {
+                path = folder + "/" + Path.GetFileNameWithoutExtension(fileName) + " (" + n + ")" + Path.GetExtension(fileName);
+            }
             return path;
+        }
+
+        private static string EscapeXmlAttribute(string value)
+        {
+            return value?.Replace("&", "&amp;").Replace("<", "&lt;").Replace(">", "&gt;").Replace("\"", "&quot;");
         }
 
         private void CreateOLMFile(string strFolderPath, string strOLMPath)

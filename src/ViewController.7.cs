@@ -456,6 +456,7 @@ namespace MacMBoxExport
 					csvWriter.WriteField(" ");
 					csvWriter.WriteField(" ");
 					csvWriter.WriteField(" ");
+					csvWriter.WriteField(" ");
 				}
 
 				try

@@ -8,12 +8,13 @@ namespace MacMBoxExport.Tests
 {
 	// Export to the mailbox types (PST, MBOX, Thunderbird, OLM) of two sources ticked whole on Tab2:
 	// first.mbox, added as a file (three mails and two vCards), and second.mbox, found in the
-	// sub-folder "sub" of an added folder (two mails). Each output is read back with a reader of its format.
+	// sub-folder "sub" of an added folder (two mails with a same-named attachment). Each output is read
+	// back with a reader of its format.
 	public class MailboxExportTests
 	{
 		static readonly MimeMessage[] FirstMails = TestMail.Three();
 		static readonly MimeMessage[] Contacts = { TestMail.VCard("Jane Roe", "jane@roe.example", "555-0101"), TestMail.VCard("John Doe", "john@doe.example", "555-0202") };
-		static readonly MimeMessage[] SecondMails = { TestMail.Plain("Fourth plain", "dave@example.com"), TestMail.Html("Fifth html") };
+		static readonly MimeMessage[] SecondMails = { TestMail.WithAttachment("Fourth & <plain>", "a&b \"c\".txt", "fourth text", "dave&co@example.com"), TestMail.WithAttachment("Fifth attached", "a&b \"c\".txt", "fifth text") };
 
 		readonly string home = AppDriver.NewTempFolder("mboxexport");
 
@@ -86,8 +87,9 @@ namespace MacMBoxExport.Tests
 			Assert.Contains("Tab3Box2THelp: button", output);
 		}
 
-		// OLM: a ZIP whose Local/com.microsoft.__Messages tree holds a message XML a mail and whose
-		// Local/Address Book/Contacts.xml holds the contacts; the staging folder is removed.
+		// OLM: a ZIP whose Local/com.microsoft.__Messages tree holds a message XML a mail (its dates in
+		// ISO form, each attachment in its own file) and whose Local/Address Book/Contacts.xml holds the
+		// contacts; the staging folder is removed.
 		[Fact]
 		public void OlmIsAZipOfTheMessagesAndTheContacts()
 		{
@@ -104,6 +106,10 @@ namespace MacMBoxExport.Tests
 				{
 					XElement x = mails.Values.Single(e => (string)e.Element("OPFMessageCopySubject") == m.Subject);
 					Assert.Contains(m.TextBody?.Trim() ?? "Html body of <b>", (string)x.Element(m.TextBody != null ? "OPFMessageCopyBody" : "OPFMessageCopyHTMLBody"));
+					Assert.Equal(m.From.Mailboxes.First().Address, (string)x.Element("OPFMessageCopyFromAddresses").Element("emailAddress").Attribute("OPFContactEmailAddressAddress"));
+					Assert.All(new[] { "SentTime", "ReceivedTime", "ModDate" }, t => Assert.Equal(m.Date.LocalDateTime.ToString("s"), (string)x.Element("OPFMessageCopy" + t)));
+					Assert.Equal(m.Attachments.Select(a => a.ContentDisposition.FileName + ": " + ((TextPart)a).Text), x.Descendants("messageAttachment").Select(a =>
+						(string)a.Attribute("OPFAttachmentName") + ": " + new StreamReader(zip.GetEntry((string)a.Attribute("OPFAttachmentURL")).Open()).ReadToEnd()));
 				}
 				XElement contacts = XDocument.Load(zip.GetEntry("Local/Address Book/Contacts.xml").Open()).Root;
 				Assert.Equal("2", (string)contacts.Attribute("elementCount"));
