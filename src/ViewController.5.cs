@@ -114,9 +114,7 @@ namespace MacMBoxExport
                     itemFld = mapiMessage.PhysicalAddresses.WorkAddress.City;
                     if (itemFld.Length > 0)
                     {
-                        // Field values other than the notes escape only '&'. A '<' or '>' in a
-                        // city, name or similar field is written into the entry unchanged.
-                        itemFld = itemFld.Replace("&", "&amp;");
+                        itemFld = itemFld.Replace("&", "&amp;").Replace("<", "&lt;").Replace(">", "&gt;");
                         string itemTagBegin = "<OPFContactCopyBusinessCity";
                         string itemTagEnd = "</OPFContactCopyBusinessCity>";
                         int indexStart = sContents.IndexOf(itemTagBegin, 0);
@@ -140,7 +138,7 @@ namespace MacMBoxExport
                     itemFld = mapiMessage.ProfessionalInfo.CompanyName;
                     if (itemFld.Length > 0)
                     {
-                        itemFld = itemFld.Replace("&", "&amp;");
+                        itemFld = itemFld.Replace("&", "&amp;").Replace("<", "&lt;").Replace(">", "&gt;");
                         string itemTagBegin = "<OPFContactCopyBusinessCompany";
                         string itemTagEnd = "</OPFContactCopyBusinessCompany>";
                         int indexStart = sContents.IndexOf(itemTagBegin, 0);
@@ -166,7 +164,7 @@ namespace MacMBoxExport
                     itemFld = mapiMessage.PhysicalAddresses.WorkAddress.Country;
                     if (itemFld.Length > 0)
                     {
-                        itemFld = itemFld.Replace("&", "&amp;");
+                        itemFld = itemFld.Replace("&", "&amp;").Replace("<", "&lt;").Replace(">", "&gt;");
                         string itemTagBegin = "<OPFContactCopyBusinessCountry";
                         string itemTagEnd = "</OPFContactCopyBusinessCountry>";
                         int indexStart = sContents.IndexOf(itemTagBegin, 0);
@@ -190,7 +188,7 @@ namespace MacMBoxExport
                     itemFld = mapiMessage.ElectronicAddresses.BusinessFax.FaxNumber;
                     if (itemFld.Length > 0)
                     {
-                        itemFld = itemFld.Replace("&", "&amp;");
+                        itemFld = itemFld.Replace("&", "&amp;").Replace("<", "&lt;").Replace(">", "&gt;");
                         string itemTagBegin = "<OPFContactCopyBusinessFax";
                         string itemTagEnd = "</OPFContactCopyBusinessFax>";
                         int indexStart = sContents.IndexOf(itemTagBegin, 0);
@@ -215,7 +213,7 @@ namespace MacMBoxExport
                     if (itemFld.Length > 0)
                     {
                         // DepartmentName is placed in the BusinessOffice element.
-                        itemFld = itemFld.Replace("&", "&amp;");
+                        itemFld = itemFld.Replace("&", "&amp;").Replace("<", "&lt;").Replace(">", "&gt;");
                         string itemTagBegin = "<OPFContactCopyBusinessOffice";
                         string itemTagEnd = "</OPFContactCopyBusinessOffice>";
                         int indexStart = sContents.IndexOf(itemTagBegin, 0);
@@ -240,7 +238,7 @@ namespace MacMBoxExport
                     itemFld = mapiMessage.Telephones.BusinessTelephoneNumber;
                     if (itemFld.Length > 0)
                     {
-                        itemFld = itemFld.Replace("&", "&amp;");
+                        itemFld = itemFld.Replace("&", "&amp;").Replace("<", "&lt;").Replace(">", "&gt;");
                         string itemTagBegin = "<OPFContactCopyBusinessPhone";
                         string itemTagEnd = "</OPFContactCopyBusinessPhone>";
                         int indexStart = sContents.IndexOf(itemTagBegin, 0);
@@ -264,7 +262,7 @@ namespace MacMBoxExport
                     itemFld = mapiMessage.PhysicalAddresses.WorkAddress.StateOrProvince;
                     if (itemFld.Length > 0)
                     {
-                        itemFld = itemFld.Replace("&", "&amp;");
+                        itemFld = itemFld.Replace("&", "&amp;").Replace("<", "&lt;").Replace(">", "&gt;");
                         string itemTagBegin = "<OPFContactCopyBusinessState";
                         string itemTagEnd = "</OPFContactCopyBusinessState>";
                         int indexStart = sContents.IndexOf(itemTagBegin, 0);
@@ -291,7 +289,7 @@ namespace MacMBoxExport
                     itemFld = mapiMessage.PhysicalAddresses.WorkAddress.Street;
                     if (itemFld.Length > 0)
                     {
-                        itemFld = itemFld.Replace("&", "&amp;");
+                        itemFld = itemFld.Replace("&", "&amp;").Replace("<", "&lt;").Replace(">", "&gt;");
                         string itemTagBegin = "<OPFContactCopyBusinessStreetAddress";
                         string itemTagEnd = "</OPFContactCopyBusinessStreetAddress>";
                         int indexStart = sContents.IndexOf(itemTagBegin, 0);
@@ -316,7 +314,7 @@ namespace MacMBoxExport
                     itemFld = mapiMessage.ProfessionalInfo.Title;
                     if (itemFld.Length > 0)
                     {
-                        itemFld = itemFld.Replace("&", "&amp;");
+                        itemFld = itemFld.Replace("&", "&amp;").Replace("<", "&lt;").Replace(">", "&gt;");
                         string itemTagBegin = "<OPFContactCopyBusinessTitle";
                         string itemTagEnd = "</OPFContactCopyBusinessTitle>";
                         int indexStart = sContents.IndexOf(itemTagBegin, 0);
@@ -340,10 +338,9 @@ namespace MacMBoxExport
                     itemFld = mapiMessage.ElectronicAddresses.Email1.EmailAddress;
                     if (itemFld.Length > 0)
                     {
-                        // The address is placed inside a double-quoted attribute, and only '&' is
-                        // escaped. A '"' in the value would end the attribute early. The entry is
-                        // always marked as the default address with type 0.
-                        itemFld = itemFld.Replace("&", "&amp;");
+                        // The address is placed inside a double-quoted attribute, so '"' is escaped
+                        // too. The entry is always marked as the default address with type 0.
+                        itemFld = EscapeXmlAttribute(itemFld);
                         string itemTagBegin = "<OPFContactCopyDefaultEmailAddress";
                         string itemTagEnd = "</OPFContactCopyDefaultEmailAddress>";
                         int indexStart = sContents.IndexOf(itemTagBegin, 0);
@@ -373,7 +370,7 @@ namespace MacMBoxExport
                     itemFld = mapiMessage.NameInfo.GivenName;
                     if (itemFld.Length > 0)
                     {
-                        itemFld = itemFld.Replace("&", "&amp;");
+                        itemFld = itemFld.Replace("&", "&amp;").Replace("<", "&lt;").Replace(">", "&gt;");
                         string itemTagBegin = "<OPFContactCopyFirstName";
                         string itemTagEnd = "</OPFContactCopyFirstName>";
                         int indexStart = sContents.IndexOf(itemTagBegin, 0);
@@ -398,7 +395,7 @@ namespace MacMBoxExport
                     itemFld = mapiMessage.ElectronicAddresses.HomeFax.FaxNumber;
                     if (itemFld.Length > 0)
                     {
-                        itemFld = itemFld.Replace("&", "&amp;");
+                        itemFld = itemFld.Replace("&", "&amp;").Replace("<", "&lt;").Replace(">", "&gt;");
                         string itemTagBegin = "<OPFContactCopyHomeFax";
                         string itemTagEnd = "</OPFContactCopyHomeFax>";
                         int indexStart = sContents.IndexOf(itemTagBegin, 0);
@@ -422,7 +419,7 @@ namespace MacMBoxExport
                     itemFld = mapiMessage.Telephones.HomeTelephoneNumber;
                     if (itemFld.Length > 0)
                     {
-                        itemFld = itemFld.Replace("&", "&amp;");
+                        itemFld = itemFld.Replace("&", "&amp;").Replace("<", "&lt;").Replace(">", "&gt;");
                         string itemTagBegin = "<OPFContactCopyHomePhone";
                         string itemTagEnd = "</OPFContactCopyHomePhone>";
                         int indexStart = sContents.IndexOf(itemTagBegin, 0);
@@ -446,7 +443,7 @@ namespace MacMBoxExport
                     itemFld = mapiMessage.NameInfo.Surname;
                     if (itemFld.Length > 0)
                     {
-                        itemFld = itemFld.Replace("&", "&amp;");
+                        itemFld = itemFld.Replace("&", "&amp;").Replace("<", "&lt;").Replace(">", "&gt;");
                         string itemTagBegin = "<OPFContactCopyLastName";
                         string itemTagEnd = "</OPFContactCopyLastName>";
                         int indexStart = sContents.IndexOf(itemTagBegin, 0);
