@@ -26,11 +26,9 @@ namespace Aspose.Email.Clients.Exchange.WebService
 	{
 		bool UseSlashAsFolderSeparator { get; set; }
 		ExchangeMailboxInfo GetMailboxInfo(string mailboxAddress);
-		bool FolderExists(string parentFolderUri, string folderName);
 		bool FolderExists(string parentFolderUri, string folderName, out ExchangeFolderInfo folder);
 		ExchangeFolderInfo CreateFolder(string parentFolderUri, string folderName);
 		ExchangeFolderInfo CreateFolder(string folderName);
-		ExchangeFolderInfo GetFolderInfo(string folderUri);
 		string AppendMessage(string folderUri, MailMessage message);
 	}
 
@@ -70,11 +68,6 @@ namespace Aspose.Email.Clients.Exchange.WebService
 				return new ExchangeMailboxInfo { RootUri = root };
 			}
 
-			public bool FolderExists(string parentFolderUri, string folderName)
-			{
-				return Directory.Exists(Path.Combine(Resolve(parentFolderUri), folderName.TrimStart('/')));
-			}
-
 			public bool FolderExists(string parentFolderUri, string folderName, out ExchangeFolderInfo folder)
 			{
 				string path = Path.Combine(Resolve(parentFolderUri), folderName.TrimStart('/'));
@@ -94,11 +87,6 @@ namespace Aspose.Email.Clients.Exchange.WebService
 			public ExchangeFolderInfo CreateFolder(string folderName)
 			{
 				return CreateFolder(root, folderName);
-			}
-
-			public ExchangeFolderInfo GetFolderInfo(string folderUri)
-			{
-				return new ExchangeFolderInfo { Uri = Resolve(folderUri) };
 			}
 
 			// Stores the message as the folder's next .eml file and returns that file's path.
