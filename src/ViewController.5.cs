@@ -114,7 +114,7 @@ namespace MacMBoxExport
                     itemFld = mapiMessage.PhysicalAddresses.WorkAddress.City;
                     if (itemFld.Length > 0)
                     {
-                        itemFld = itemFld.Replace("&", "&amp;").Replace("<", "&lt;").Replace(">", "&gt;");
+                        itemFld = EscapeXmlText(itemFld);
                         string itemTagBegin = "<OPFContactCopyBusinessCity";
                         string itemTagEnd = "</OPFContactCopyBusinessCity>";
                         int indexStart = sContents.IndexOf(itemTagBegin, 0);
@@ -138,7 +138,7 @@ namespace MacMBoxExport
                     itemFld = mapiMessage.ProfessionalInfo.CompanyName;
                     if (itemFld.Length > 0)
                     {
-                        itemFld = itemFld.Replace("&", "&amp;").Replace("<", "&lt;").Replace(">", "&gt;");
+                        itemFld = EscapeXmlText(itemFld);
                         string itemTagBegin = "<OPFContactCopyBusinessCompany";
                         string itemTagEnd = "</OPFContactCopyBusinessCompany>";
                         int indexStart = sContents.IndexOf(itemTagBegin, 0);
@@ -164,7 +164,7 @@ namespace MacMBoxExport
                     itemFld = mapiMessage.PhysicalAddresses.WorkAddress.Country;
                     if (itemFld.Length > 0)
                     {
-                        itemFld = itemFld.Replace("&", "&amp;").Replace("<", "&lt;").Replace(">", "&gt;");
+                        itemFld = EscapeXmlText(itemFld);
                         string itemTagBegin = "<OPFContactCopyBusinessCountry";
                         string itemTagEnd = "</OPFContactCopyBusinessCountry>";
                         int indexStart = sContents.IndexOf(itemTagBegin, 0);
@@ -188,7 +188,7 @@ namespace MacMBoxExport
                     itemFld = mapiMessage.ElectronicAddresses.BusinessFax.FaxNumber;
                     if (itemFld.Length > 0)
                     {
-                        itemFld = itemFld.Replace("&", "&amp;").Replace("<", "&lt;").Replace(">", "&gt;");
+                        itemFld = EscapeXmlText(itemFld);
                         string itemTagBegin = "<OPFContactCopyBusinessFax";
                         string itemTagEnd = "</OPFContactCopyBusinessFax>";
                         int indexStart = sContents.IndexOf(itemTagBegin, 0);
@@ -213,7 +213,7 @@ namespace MacMBoxExport
                     if (itemFld.Length > 0)
                     {
                         // DepartmentName is placed in the BusinessOffice element.
-                        itemFld = itemFld.Replace("&", "&amp;").Replace("<", "&lt;").Replace(">", "&gt;");
+                        itemFld = EscapeXmlText(itemFld);
                         string itemTagBegin = "<OPFContactCopyBusinessOffice";
                         string itemTagEnd = "</OPFContactCopyBusinessOffice>";
                         int indexStart = sContents.IndexOf(itemTagBegin, 0);
@@ -238,7 +238,7 @@ namespace MacMBoxExport
                     itemFld = mapiMessage.Telephones.BusinessTelephoneNumber;
                     if (itemFld.Length > 0)
                     {
-                        itemFld = itemFld.Replace("&", "&amp;").Replace("<", "&lt;").Replace(">", "&gt;");
+                        itemFld = EscapeXmlText(itemFld);
                         string itemTagBegin = "<OPFContactCopyBusinessPhone";
                         string itemTagEnd = "</OPFContactCopyBusinessPhone>";
                         int indexStart = sContents.IndexOf(itemTagBegin, 0);
@@ -262,7 +262,7 @@ namespace MacMBoxExport
                     itemFld = mapiMessage.PhysicalAddresses.WorkAddress.StateOrProvince;
                     if (itemFld.Length > 0)
                     {
-                        itemFld = itemFld.Replace("&", "&amp;").Replace("<", "&lt;").Replace(">", "&gt;");
+                        itemFld = EscapeXmlText(itemFld);
                         string itemTagBegin = "<OPFContactCopyBusinessState";
                         string itemTagEnd = "</OPFContactCopyBusinessState>";
                         int indexStart = sContents.IndexOf(itemTagBegin, 0);
@@ -289,7 +289,7 @@ namespace MacMBoxExport
                     itemFld = mapiMessage.PhysicalAddresses.WorkAddress.Street;
                     if (itemFld.Length > 0)
                     {
-                        itemFld = itemFld.Replace("&", "&amp;").Replace("<", "&lt;").Replace(">", "&gt;");
+                        itemFld = EscapeXmlText(itemFld);
                         string itemTagBegin = "<OPFContactCopyBusinessStreetAddress";
                         string itemTagEnd = "</OPFContactCopyBusinessStreetAddress>";
                         int indexStart = sContents.IndexOf(itemTagBegin, 0);
@@ -314,7 +314,7 @@ namespace MacMBoxExport
                     itemFld = mapiMessage.ProfessionalInfo.Title;
                     if (itemFld.Length > 0)
                     {
-                        itemFld = itemFld.Replace("&", "&amp;").Replace("<", "&lt;").Replace(">", "&gt;");
+                        itemFld = EscapeXmlText(itemFld);
                         string itemTagBegin = "<OPFContactCopyBusinessTitle";
                         string itemTagEnd = "</OPFContactCopyBusinessTitle>";
                         int indexStart = sContents.IndexOf(itemTagBegin, 0);
@@ -370,7 +370,7 @@ namespace MacMBoxExport
                     itemFld = mapiMessage.NameInfo.GivenName;
                     if (itemFld.Length > 0)
                     {
-                        itemFld = itemFld.Replace("&", "&amp;").Replace("<", "&lt;").Replace(">", "&gt;");
+                        itemFld = EscapeXmlText(itemFld);
                         string itemTagBegin = "<OPFContactCopyFirstName";
                         string itemTagEnd = "</OPFContactCopyFirstName>";
                         int indexStart = sContents.IndexOf(itemTagBegin, 0);
@@ -395,7 +395,7 @@ namespace MacMBoxExport
                     itemFld = mapiMessage.ElectronicAddresses.HomeFax.FaxNumber;
                     if (itemFld.Length > 0)
                     {
-                        itemFld = itemFld.Replace("&", "&amp;").Replace("<", "&lt;").Replace(">", "&gt;");
+                        itemFld = EscapeXmlText(itemFld);
                         string itemTagBegin = "<OPFContactCopyHomeFax";
                         string itemTagEnd = "</OPFContactCopyHomeFax>";
                         int indexStart = sContents.IndexOf(itemTagBegin, 0);
@@ -419,7 +419,7 @@ namespace MacMBoxExport
                     itemFld = mapiMessage.Telephones.HomeTelephoneNumber;
                     if (itemFld.Length > 0)
                     {
-                        itemFld = itemFld.Replace("&", "&amp;").Replace("<", "&lt;").Replace(">", "&gt;");
+                        itemFld = EscapeXmlText(itemFld);
                         string itemTagBegin = "<OPFContactCopyHomePhone";
                         string itemTagEnd = "</OPFContactCopyHomePhone>";
                         int indexStart = sContents.IndexOf(itemTagBegin, 0);
@@ -443,7 +443,7 @@ namespace MacMBoxExport
                     itemFld = mapiMessage.NameInfo.Surname;
                     if (itemFld.Length > 0)
                     {
-                        itemFld = itemFld.Replace("&", "&amp;").Replace("<", "&lt;").Replace(">", "&gt;");
+                        itemFld = EscapeXmlText(itemFld);
                         string itemTagBegin = "<OPFContactCopyLastName";
                         string itemTagEnd = "</OPFContactCopyLastName>";
                         int indexStart = sContents.IndexOf(itemTagBegin, 0);

@@ -369,7 +369,7 @@ namespace MacMBoxExport
                     str_convert = str_convert.Remove(insertStartPos, insertEndPos - insertStartPos);
 
                     var copyBodyStr = string.Empty;
-                    copyBodyStr = startFormat + " xml:space=\"preserve\">" + mapiMessage.Subject?.Replace("&", "&amp;").Replace("<", "&lt;").Replace(">", "&gt;") + endFormat;
+                    copyBodyStr = startFormat + " xml:space=\"preserve\">" + EscapeXmlText(mapiMessage.Subject) + endFormat;
 
                     str_convert = str_convert.Insert(insertStartPos, copyBodyStr);
                 }
@@ -518,9 +518,14 @@ namespace MacMBoxExport
             return path;
         }
 
+        private static string EscapeXmlText(string value)
+        {
+            return value?.Replace("&", "&amp;").Replace("<", "&lt;").Replace(">", "&gt;");
+        }
+
         private static string EscapeXmlAttribute(string value)
         {
-            return value?.Replace("&", "&amp;").Replace("<", "&lt;").Replace(">", "&gt;").Replace("\"", "&quot;");
+            return EscapeXmlText(value)?.Replace("\"", "&quot;");
         }
 
         private void CreateOLMFile(string strFolderPath, string strOLMPath)
